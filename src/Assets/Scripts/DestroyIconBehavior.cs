@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class DestroyIconBehavior : TouchLogic3D {
+	private GUIBehavior guiScript;
+		
+	void Start() {
+		guiScript = GameObject.Find("GUI").GetComponent<GUIBehavior>();
+	}
+	
+	public override void OnTap(Touch touch) {
+		guiScript.ActivateDestroy();
+	}
+}

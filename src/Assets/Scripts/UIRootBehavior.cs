@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UIRootBehavior : MonoBehaviour
+{
+  void Awake()
+  {
+    DontDestroyOnLoad(gameObject);
+  }
+}
