@@ -29,7 +29,7 @@ public class PlayButtonBehavior : MonoBehaviour
 			adManagerScript.ShowInterstitial();
 		}
 		
-		if(networkScript.gameMode == GameMode.Solo)
+		if(networkScript.gameMode == GameMode.Singleplayer)
 		{
 			networkScript.worldIdentifier = scrollListScript.selectedIdentifier;
 			Application.LoadLevel("Game");

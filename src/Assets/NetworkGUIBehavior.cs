@@ -166,7 +166,7 @@ public class NetworkGUIBehavior : MonoBehaviour
 	
 	public void StartSoloGame()
 	{
-		gameMode = GameMode.Solo;
+		gameMode = GameMode.Singleplayer;
 		HideMainMenu();
 		ShowGameWindow();
 	}

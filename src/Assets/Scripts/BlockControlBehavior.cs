@@ -115,7 +115,7 @@ public class BlockControlBehavior : TouchLogic
     {
     }
     // Single player mode
-    else if (networkScript.gameMode == GameMode.Single)
+    else if (networkScript.gameMode == GameMode.Singleplayer)
     {
       // Gather attributes for extra clarity
       string worldId = networkScript.worldIdentifier;
@@ -197,10 +197,10 @@ public class BlockControlBehavior : TouchLogic
     {
     }
     // Single player mode
-    else if (networkScript.gameMode == GameMode.Single)
+    else if (networkScript.gameMode == GameMode.Singleplayer)
     {
       // Gather attributes for extra clarity
-      int worldId = 1;
+      string worldId = networkScript.worldIdentifier;
       int blockTypeValue = (int)newType;
       
       // Handle each changed block at a time

@@ -26,7 +26,7 @@ public class ChatWindowBehavior : MonoBehaviour
       string name = "You";
       
       // Send the name too
-      if (networkScript != null && networkScript.gameMode != GameMode.Single)
+      if (networkScript != null && networkScript.gameMode != GameMode.Singleplayer)
       {
         name = networkScript.displayName;
         networkScript.SendChat(input.value);

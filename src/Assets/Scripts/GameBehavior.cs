@@ -30,7 +30,7 @@ public class GameBehavior : MonoBehaviour {
 		motorScript = GameObject.Find("Player").GetComponent<CharacterMotor>();
 		
 		// Get the world hour from the server if we're running in multiplayer mode
-		if (networkScript != null && networkScript.gameMode == GameMode.MultiPlayer) {
+		if (networkScript != null && networkScript.gameMode == GameMode.Singleplayer) {
 			string query = "SELECT hour FROM world WHERE id = " + networkScript.worldIdentifier;
 			float hour = (float) System.Convert.ToDouble(DatabaseHelper.ExecuteScalar(query));
 			timeScript.hourOfDay = hour;
@@ -42,7 +42,7 @@ public class GameBehavior : MonoBehaviour {
 		SetTime();
 		
 		// Save the world hour if we're running in multiplayer mode
-		if (networkScript != null && networkScript.gameMode == GameMode.MultiPlayer) {		
+		if (networkScript != null && networkScript.gameMode == GameMode.Singleplayer) {		
 			SaveHour();
 		}
 	}

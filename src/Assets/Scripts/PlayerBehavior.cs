@@ -218,7 +218,7 @@ public class PlayerBehavior : MonoBehaviour
 
   void FixedUpdate()
   {
-    if (networkScript != null && networkScript.gameMode != GameMode.Local)
+    if (networkScript != null && networkScript.gameMode != GameMode.Singleplayer)
     {
       if (transform.position != lastPosition || transform.rotation != lastRotation)
       {
@@ -261,7 +261,7 @@ public class PlayerBehavior : MonoBehaviour
     int spawnZ = world.blocksDeep / 2;
     transform.position = new Vector3(spawnX, spawnY, spawnZ);
 
-    if (networkScript != null && networkScript.gameMode != GameMode.Local)
+    if (networkScript != null && networkScript.gameMode != GameMode.Singleplayer)
     {
       NetworkTransform networkTransform = new NetworkTransform(transform);
       networkScript.SpawnPlayer(networkTransform);

@@ -86,7 +86,7 @@ public class ScrollListBehavior : MonoBehaviour
       if (childIndex == index)
       {
         buttonScript.SetState(UIButtonColor.State.Pressed, true);
-        if (networkScript.gameMode == GameMode.Local || childIndex == 0)
+        if (networkScript.gameMode == GameMode.Singleplayer || childIndex == 0)
         {
           spriteT.gameObject.SetActive(true);
         }
@@ -107,7 +107,7 @@ public class ScrollListBehavior : MonoBehaviour
     imageUrls.Clear();
 
 
-    if (networkScript.gameMode == GameMode.Local)
+    if (networkScript.gameMode == GameMode.Singleplayer)
     {
       string commandText = "SELECT id, title FROM world";
       DataTable dataTable = DatabaseHelper.ExecuteQuery(commandText);

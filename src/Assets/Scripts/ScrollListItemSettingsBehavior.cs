@@ -15,7 +15,7 @@ public class ScrollListItemSettingsBehavior : MonoBehaviour
 
   void OnClick()
   {
-    if (networkScript.gameMode == GameMode.Local)
+    if (networkScript.gameMode == GameMode.Singleplayer)
     {
       networkGUIScript.ShowSettingsWindow();
     }

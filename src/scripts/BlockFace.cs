@@ -1,0 +1,5 @@
+public enum BlockFace {
+	Top,
+	Side,
+	Bottom
+}

@@ -1,0 +1,4 @@
+public enum BlockFlag : byte {
+	IsWaterFilled = 1,
+	IsWaterSurface = 2
+}

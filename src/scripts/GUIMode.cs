@@ -1,0 +1,4 @@
+public enum GUIMode {
+	Build,
+	Destroy
+}

@@ -1,0 +1,4 @@
+public enum WorldType : byte {
+	Normal,
+	Flat
+}
