@@ -1,0 +1,145 @@
+// Stand-in for Unity's engine (UnityEngine): Input, Time, Screen, Application, PlayerPrefs, WWW, Debug, Security and SystemInfo.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine {
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319 }
+
+	public struct Touch {
+		public int fingerId, tapCount;
+		public Vector2 position;
+		public float deltaTime;
+		public TouchPhase phase;
+	}
+
+	// Touches and keys come from the host (Host.Tap, Host.Hold, Host.KeyUp), one phase a frame.
+	public static class Input {
+		sealed class Scripted { public Vector2 position; public TouchPhase[] phases; public int step, finger = -1; }
+		static List<Scripted> scripted = new List<Scripted>();
+		static Touch[] current = new Touch[0];
+		static HashSet<KeyCode> keysNow = new HashSet<KeyCode>();
+		internal static HashSet<KeyCode> keysNext = new HashSet<KeyCode>();
+
+		internal static void Script(Vector2 position, params TouchPhase[] phases) { scripted.Add(new Scripted { position = position, phases = phases }); }
+		internal static void Advance() {
+			List<Touch> list = new List<Touch>();
+			foreach (Scripted s in scripted) {
+				if (s.finger < 0) { int f = 0; while (scripted.Exists(o => o.finger == f)) f++; s.finger = f; }
+				list.Add(new Touch { fingerId = s.finger, position = s.position, phase = s.phases[s.step++], deltaTime = Time.deltaTime, tapCount = 1 });
+			}
+			scripted.RemoveAll(s => s.step >= s.phases.Length);
+			current = list.ToArray();
+			keysNow = keysNext;
+			keysNext = new HashSet<KeyCode>();
+		}
+		internal static void Clear() { scripted.Clear(); current = new Touch[0]; keysNow.Clear(); keysNext.Clear(); }
+
+		public static Touch[] touches { get { return (Touch[])current.Clone(); } }
+		public static int touchCount { get { return current.Length; } }
+		public static bool GetKeyUp(KeyCode key) { return keysNow.Contains(key); }
+	}
+
+	public static class Time {
+		public static float deltaTime { get { return 1 / 60f; } }
+		public static float fixedDeltaTime { get { return 1 / 60f; } }
+		public static float time { get { return Host.frameCount / 60f; } }
+		public static float timeSinceLevelLoad { get { return (Host.frameCount - Host.levelFrame) / 60f; } }
+	}
+
+	public static class Screen {
+		public static int width { get { return Host.screenWidth; } }
+		public static int height { get { return Host.screenHeight; } }
+	}
+
+	public static class Application {
+		public static void LoadLevel(string name) { Host.LoadLevel(name); }
+		public static void LoadLevel(int index) { Host.LoadLevel(index); }
+		public static int loadedLevel { get { return Host.loadedLevel; } }
+		public static void Quit() { Host.quit = true; }
+		public static bool isWebPlayer { get { return false; } }
+		public static string persistentDataPath { get { return Host.dataPath; } }
+	}
+
+	// Kept in a JSON file in Host.dataPath.
+	public static class PlayerPrefs {
+		internal static Dictionary<string, string> prefs;
+		static string FilePath { get { return Path.Combine(Host.dataPath ?? "", "PlayerPrefs.json"); } }
+		static Dictionary<string, string> Prefs {
+			get {
+				if (prefs == null)
+					prefs = File.Exists(FilePath)
+						? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath))
+						: new Dictionary<string, string>();
+				return prefs;
+			}
+		}
+		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
+		public static string GetString(string key, string defaultValue = "") { string v; return Prefs.TryGetValue(key, out v) ? v : defaultValue; }
+		public static void SetString(string key, string value) { Prefs[key] = value; }
+		public static void Save() {
+			if (!string.IsNullOrEmpty(Host.dataPath)) Directory.CreateDirectory(Host.dataPath);
+			File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(Prefs));
+		}
+	}
+
+	// A real HTTP GET in the background; Host.webHosts sends a URL's host to an address on this machine.
+	public class WWW {
+		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+		readonly Task task;
+		byte[] data = new byte[0];
+		string failure;
+		public readonly string url;
+
+		public WWW(string url) {
+			this.url = url;
+			string target = url;
+			Uri uri;
+			string address;
+			if (Host.webHosts != null && Uri.TryCreate(url, UriKind.Absolute, out uri) && Host.webHosts.TryGetValue(uri.Host, out address))
+				target = uri.Scheme + "://" + address + uri.PathAndQuery;
+			task = Task.Run(async () => {
+				try {
+					HttpResponseMessage response = await client.GetAsync(target);
+					data = await response.Content.ReadAsByteArrayAsync();
+					if (!response.IsSuccessStatusCode) failure = (int)response.StatusCode + " " + response.ReasonPhrase;
+				} catch (Exception e) {
+					failure = e.Message;
+				}
+			});
+		}
+		public bool isDone { get { return task.IsCompleted; } }
+		public string error { get { return isDone ? failure : null; } }
+		public byte[] bytes { get { return isDone ? data : new byte[0]; } }
+		public string text { get { return isDone ? Encoding.UTF8.GetString(data) : ""; } }
+		public void LoadImageIntoTexture(Texture2D texture) { texture.LoadImage(bytes); }
+		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
+	}
+
+	public static class Debug {
+		public static void Log(object message) { Console.WriteLine(message); }
+		public static void LogWarning(object message) { Console.WriteLine(message); }
+		public static void LogError(object message) { Console.WriteLine(message); }
+		public static void LogException(Exception exception) { Console.WriteLine(exception); }
+	}
+
+	public static class Security {
+		// Nothing to prefetch: the game server needs no socket policy.
+		public static bool PrefetchSocketPolicy(string ip, int atPort, int timeout = 3000) { return true; }
+	}
+
+	public static class SystemInfo {
+		// Stable for this machine and user across runs.
+		public static string deviceUniqueIdentifier {
+			get {
+				byte[] hash = System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
+				return Convert.ToHexString(hash).ToLowerInvariant();
+			}
+		}
+	}
+}

@@ -1,0 +1,146 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace iLands.Tests {
+	// Issue 5: playing a solo world in the Game scene, through the example's commands.
+	// The world is flat (seed 1): the player lands at (64, 64) standing on sand at z 32, and a tap at the
+	// screen centre (the camera looks 30 degrees down) meets the ground two blocks ahead, at (64, 66).
+	[Collection("Game")]
+	public class GameTests {
+		const string Bar = "\"GUI/Item Bar/";
+
+		static TestGame Play() {
+			TestGame game = new TestGame();
+			DatabaseHelper.ExecuteNonQuery("UPDATE world SET type = 1, seed = 1");
+			game.Run("frames 1", "send Network StartSoloGame", "frames 1", "click \"UI Root/Game Window/Window/Play Button\"", "frames 150");
+			return game;
+		}
+
+		static object Scalar(string sql) {
+			return DatabaseHelper.ExecuteScalar(sql);
+		}
+
+		static int Roots(string name) {
+			int count = 0;
+			foreach (GameObject root in Host.roots)
+				count += root.name == name ? 1 : 0;
+			return count;
+		}
+
+		static float PlayerY(TestGame game) {
+			return GameObject.Find("Player").transform.position.y;
+		}
+
+		[Fact]
+		public void InventoryBlockGoesFirstInTheItemBar() {
+			TestGame game = Play();
+			game.Run("tap " + Bar + "Inventory Icon\"", "frames 2");
+			Assert.StartsWith("Inventory: active", game.Run("show GUI/Inventory"));
+			Assert.StartsWith("Overlay: active", game.Run("show GUI/Overlay"));
+
+			game.Run("tap \"GUI/Inventory/Item 12\"", "frames 2");
+			Assert.StartsWith("Inventory: inactive", game.Run("show GUI/Inventory"));
+			Assert.Contains("Item 1\n    Block, block Bricks\n", game.Run("show " + Bar + "Build Items\""));
+			Assert.Equal("Bricks", PlayerPrefs.GetString("Item 1"));
+		}
+
+		[Fact]
+		public void LockedBlockOffersPremium() {
+			TestGame game = Play();
+			game.Run("tap " + Bar + "Inventory Icon\"", "frames 2", "tap \"GUI/Inventory/Item 21\"", "frames 2");
+			Assert.StartsWith("Premium Window: active", game.Run("show \"NGUI/Premium Window\""));
+			Assert.StartsWith("Inventory: inactive", game.Run("show GUI/Inventory"));
+			Assert.Contains("Item 1\n    Block, block Rock\n", game.Run("show " + Bar + "Build Items\""));
+		}
+
+		[Fact]
+		public void TapBuildsTheSelectedBlockAndSavesIt() {
+			TestGame game = Play();
+			Assert.StartsWith("block 64 66 33: Rock, flags none, sky light 0", game.Run("tap 480 320", "frames 2", "block 64 66 33"));
+			Assert.Equal((long) BlockType.Rock, Scalar("SELECT block_type FROM world_updates WHERE world_id = 1 AND x = 64 AND y = 66 AND z = 33"));
+
+			// A second tap within half a second does nothing; after it, a tap builds against the new block.
+			Assert.StartsWith("block 64 65 33: Air", game.Run("tap 480 320", "frames 2", "block 64 65 33"));
+			Assert.StartsWith("block 64 65 33: Rock", game.Run("frames 30", "tap 480 320", "frames 2", "block 64 65 33"));
+		}
+
+		[Fact]
+		public void DestroyIconThenTapMinesTheBlock() {
+			TestGame game = Play();
+			game.Run("tap " + Bar + "Destroy Icon\"", "frames 30", "tap 480 320", "frames 2");
+			Assert.StartsWith("block 64 66 32: Air, flags none, sky light 15", game.Run("block 64 66 32"));
+			Assert.Equal(0L, Scalar("SELECT block_type FROM world_updates WHERE world_id = 1 AND x = 64 AND y = 66 AND z = 32"));
+			Assert.Equal(5, Roots("Particles(Clone)"));
+		}
+
+		[Fact]
+		public void HoldingTheMovePadWalksForward() {
+			TestGame game = Play();
+			game.Run("hold 120 200 60", "frames 62");
+			Vector3 position = GameObject.Find("Player").transform.position;
+			Assert.Equal(64, position.x, 1);
+			Assert.True(position.z > 70, "z " + position.z);
+		}
+
+		[Fact]
+		public void HoldingTheJumpPadJumpsAndLandsAgain() {
+			TestGame game = Play();
+			game.Run("hold 900 120 20", "frames 15");
+			Assert.True(PlayerY(game) > 35, "y " + PlayerY(game));
+			game.Run("frames 40");
+			Assert.Equal(34, PlayerY(game), 2);
+		}
+
+		[Fact]
+		public void FlightButtonIsForPremiumOnly() {
+			TestGame game = Play();
+			Assert.StartsWith("Flight Button: inactive", game.Run("show \"NGUI/Navigation Panel/Flight Button\""));
+			Assert.Equal("not clicked: inactive\n", game.Run("click \"NGUI/Navigation Panel/Flight Button\""));
+
+			game.Purchase();
+			game.Run("click \"NGUI/Navigation Panel/Flight Button\"", "frames 1");
+			Assert.Contains("Flight Button, button enabled Pressed", game.Run("show \"NGUI/Navigation Panel\""));
+			Assert.True(GameObject.Find("Player").GetComponent<PlayerBehavior>().flyMode);
+		}
+
+		[Fact]
+		public void EscapeOpensAndClosesTheGameMenu() {
+			TestGame game = Play();
+			game.Run("key Escape", "frames 1");
+			Assert.StartsWith("Game Menu: active", game.Run("show \"NGUI/Game Menu\""));
+			Assert.StartsWith("Overlay: active", game.Run("show NGUI/Overlay"));
+			Assert.Contains("Game Menu Button, button enabled Pressed", game.Run("frames 1", "show \"NGUI/Navigation Panel\""));
+
+			game.Run("key Escape", "frames 1");
+			Assert.StartsWith("Game Menu: inactive", game.Run("show \"NGUI/Game Menu\""));
+			Assert.StartsWith("Overlay: inactive", game.Run("show NGUI/Overlay"));
+		}
+
+		[Fact]
+		public void EscapeClosesTheInventoryBeforeOpeningTheMenu() {
+			TestGame game = Play();
+			game.Run("tap " + Bar + "Inventory Icon\"", "frames 2", "key Escape", "frames 1");
+			Assert.StartsWith("Inventory: inactive", game.Run("show GUI/Inventory"));
+			Assert.StartsWith("Game Menu: inactive", game.Run("show \"NGUI/Game Menu\""));
+		}
+
+		[Fact]
+		public void ExitAndPlayAgainKeepsTheBlocksAndTheHour() {
+			TestGame game = Play();
+			game.Run("tap 480 320", "frames 600");
+			double hour = Convert.ToDouble(Scalar("SELECT hour FROM world WHERE id = 1"));
+			Assert.InRange(hour, 13, 15);
+
+			string menu = game.Run("click \"NGUI/Navigation Panel/Game Menu Button\"", "click \"NGUI/Game Menu/Exit Button\"", "frames 1", "show \"UI Root/Main Menu\"");
+			Assert.Contains("Main Menu: active", menu);
+			Assert.Null(GameObject.Find("Player"));
+
+			game.Run("send Network StartSoloGame", "frames 1", "click \"UI Root/Game Window/Window/Play Button\"", "frames 2");
+			Assert.StartsWith("block 64 66 33: Rock", game.Run("block 64 66 33"));
+			Assert.InRange(GameObject.Find("Game").GetComponent<TimeBehavior>().hourOfDay, hour, hour + 0.05);
+			Assert.Equal(1, Roots("Network"));
+			Assert.Equal(1, Roots("UI Root"));
+		}
+	}
+}
