@@ -12,7 +12,7 @@ namespace iLands.Tests {
 
 		static TestGame Play() {
 			TestGame game = new TestGame();
-			DatabaseHelper.ExecuteNonQuery("UPDATE world SET type = 1, seed = 1");
+			DatabaseHelper.ExecuteNonQuery("UPDATE world SET id = 2, type = 1, seed = 1"); // not world 1: edits are saved under the played world
 			game.Run("frames 1", "send Network StartSoloGame", "frames 1", "click \"UI Root/Game Window/Window/Play Button\"", "frames 150");
 			return game;
 		}
@@ -58,7 +58,7 @@ namespace iLands.Tests {
 		public void TapBuildsTheSelectedBlockAndSavesIt() {
 			TestGame game = Play();
 			Assert.StartsWith("block 64 66 33: Rock, flags none, sky light 0", game.Run("tap 480 320", "frames 2", "block 64 66 33"));
-			Assert.Equal((long) BlockType.Rock, Scalar("SELECT block_type FROM world_updates WHERE world_id = 1 AND x = 64 AND y = 66 AND z = 33"));
+			Assert.Equal((long) BlockType.Rock, Scalar("SELECT block_type FROM world_updates WHERE world_id = 2 AND x = 64 AND y = 66 AND z = 33"));
 
 			// A second tap within half a second does nothing; after it, a tap builds against the new block.
 			Assert.StartsWith("block 64 65 33: Air", game.Run("tap 480 320", "frames 2", "block 64 65 33"));
@@ -70,7 +70,7 @@ namespace iLands.Tests {
 			TestGame game = Play();
 			game.Run("tap " + Bar + "Destroy Icon\"", "frames 30", "tap 480 320", "frames 2");
 			Assert.StartsWith("block 64 66 32: Air, flags none, sky light 15", game.Run("block 64 66 32"));
-			Assert.Equal(0L, Scalar("SELECT block_type FROM world_updates WHERE world_id = 1 AND x = 64 AND y = 66 AND z = 32"));
+			Assert.Equal(0L, Scalar("SELECT block_type FROM world_updates WHERE world_id = 2 AND x = 64 AND y = 66 AND z = 32"));
 			Assert.Equal(5, Roots("Particles(Clone)"));
 		}
 
@@ -129,7 +129,7 @@ namespace iLands.Tests {
 		public void ExitAndPlayAgainKeepsTheBlocksAndTheHour() {
 			TestGame game = Play();
 			game.Run("tap 480 320", "frames 600");
-			double hour = Convert.ToDouble(Scalar("SELECT hour FROM world WHERE id = 1"));
+			double hour = Convert.ToDouble(Scalar("SELECT hour FROM world WHERE id = 2"));
 			Assert.InRange(hour, 13, 15);
 
 			string menu = game.Run("click \"NGUI/Navigation Panel/Game Menu Button\"", "click \"NGUI/Game Menu/Exit Button\"", "frames 1", "show \"UI Root/Main Menu\"");

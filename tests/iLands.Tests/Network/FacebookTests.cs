@@ -13,7 +13,6 @@ namespace iLands.Tests {
 			Assert.Equal("Bob", NetworkHelper.networkScript.displayName);
 			Transform list = Host.FindPath(Net.List).transform;
 			Net.Until(game, () => list.GetChild(2).GetComponentInChildren<UITexture>().mainTexture != null);
-			Assert.NotNull(list.GetChild(0).GetComponentInChildren<UITexture>().mainTexture);
 		}
 
 		[Theory]

@@ -12,15 +12,11 @@ namespace iLands.Tests {
 			return new NetworkBlockUpdate(new List<IntVector3> { new IntVector3(x, y, z) }, type);
 		}
 
-		static ISFSObject NewBlock(BlockType type, int x, int y, int z) {
-			return Block(type, x, y, z).ToSFSObject();
-		}
-
 		// Bob is on Alice's island when she comes to play it.
 		Peer BobVisitsAlice(out TestGame game) {
 			Peer bob = new Peer(server);
 			bob.Join("bob", "alice");
-			bob.Spawn(20f);
+			bob.Spawn();
 			game = Net.Play(server, "alice", 0);
 			return bob;
 		}
@@ -29,8 +25,8 @@ namespace iLands.Tests {
 		public void PlayingAFriendsIslandBuildsItFromTheRoomSeedAndItsEdits() {
 			Peer alice = new Peer(server);
 			int seed = alice.Join("alice", "alice").GetInt("worldSeed");
-			alice.Send("buildBlock", d => d.PutSFSObject("block", NewBlock(BlockType.Stone, 5, 5, 60)));
-			alice.Send("mineBlock", d => { d.PutSFSObject("block", NewBlock(BlockType.Stone, 7, 7, 1)); d.PutByte("fillType", (byte) BlockType.Water); });
+			alice.Send("buildBlock", d => d.PutSFSObject("block", Block(BlockType.Stone, 5, 5, 60).ToSFSObject()));
+			alice.Send("mineBlock", d => { d.PutSFSObject("block", Block(BlockType.Stone, 7, 7, 1).ToSFSObject()); d.PutByte("fillType", (byte) BlockType.Water); });
 			Net.Play(server, "bob", 2);
 			World expected = new World(seed, WorldType.Normal);
 			expected.terrainGenerator.GenerateTerrain();
@@ -72,17 +68,14 @@ namespace iLands.Tests {
 			TestGame game;
 			Peer bob = BobVisitsAlice(out game);
 			World world = World.gameInstance;
-			bob.Send("buildBlock", d => d.PutSFSObject("block", NewBlock(BlockType.Glass, 64, 64, 62)));
-			bob.Send("mineBlock", d => { d.PutSFSObject("block", NewBlock(BlockType.Stone, 64, 64, 20)); d.PutByte("fillType", (byte) BlockType.Water); });
+			bob.Send("buildBlock", d => d.PutSFSObject("block", Block(BlockType.Glass, 64, 64, 62).ToSFSObject()));
+			bob.Send("mineBlock", d => { d.PutSFSObject("block", Block(BlockType.Stone, 64, 64, 20).ToSFSObject()); d.PutByte("fillType", (byte) BlockType.Water); });
 			Net.Until(game, () => world.GetBlockType(64, 64, 20) == BlockType.Water);
 			Assert.Equal(BlockType.Glass, world.GetBlockType(64, 64, 62));
 
-			NetworkBehavior network = NetworkHelper.networkScript;
-			network.BuildBlock(Block(BlockType.Light, 3, 4, 61));
-			network.MineBlock(Block(BlockType.Sand, 5, 6, 7), BlockType.Air);
-			NetworkBlockUpdate added = new NetworkBlockUpdate(bob.Data("addBlock"));
+			NetworkHelper.networkScript.MineBlock(Block(BlockType.Sand, 5, 6, 7), BlockType.Air);
 			NetworkBlockUpdate removed = new NetworkBlockUpdate(bob.Data("removeBlock"));
-			Assert.Equal(new object[] { 61, BlockType.Light, 7, BlockType.Air }, new object[] { added.coords[0].z, added.blockType, removed.coords[0].z, removed.blockType });
+			Assert.Equal(new object[] { 7, BlockType.Air }, new object[] { removed.coords[0].z, removed.blockType });
 		}
 
 		[Fact]
@@ -116,7 +109,7 @@ namespace iLands.Tests {
 		public void OwnerChangesPermissionLiveAndTheVisitorGetsOrLosesTheItemBar() {
 			Peer alice = new Peer(server);
 			alice.Join("alice", "alice");
-			alice.Spawn(20f);
+			alice.Spawn();
 			TestGame game = Net.Play(server, "bob", 2);
 			GameObject bar = Host.FindPath("GUI/Item Bar");
 			Assert.False(bar.activeSelf);

@@ -82,8 +82,8 @@ namespace iLands.Tests {
 			return Data("joinRoom");
 		}
 
-		public void Spawn(float x) {
-			Send("spawnPlayer", d => d.PutSFSObject("transform", Transform(x)));
+		public void Spawn() {
+			Send("spawnPlayer", d => d.PutSFSObject("transform", Transform(20f)));
 		}
 
 		public static ISFSObject Transform(float x) {
@@ -140,7 +140,7 @@ namespace iLands.Tests {
 
 		public static string Alert() {
 			GameObject alert = Host.FindPath("UI Root/Alert Window");
-			return alert.activeSelf ? alert.GetComponentInChildren<UILabel>().text : null;
+			return alert.activeInHierarchy ? alert.GetComponentInChildren<UILabel>().text : null;
 		}
 
 		// Back at the main menu with that alert.

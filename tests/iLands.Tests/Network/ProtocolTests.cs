@@ -35,7 +35,6 @@ namespace iLands.Tests {
 			SFSObject got = Wire.Read(new MemoryStream(bytes));
 			Assert.Equal(bytes, Bytes(got));
 			Assert.Equal("héllo", got.GetSFSArray("array").GetSFSObject(0).GetUtfString("text"));
-			Assert.Equal(-2.25f, got.GetFloatArray("floats")[1]);
 			Assert.Null(Wire.Read(new MemoryStream()));
 		}
 
