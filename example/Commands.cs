@@ -178,6 +178,10 @@ namespace Example {
 		}
 
 		static void Set(GameObject go, string value) {
+			if (!go.activeInHierarchy) {
+				Console.WriteLine("not set: inactive");
+				return;
+			}
 			if (go.GetComponent<UIInput>() != null)
 				go.GetComponent<UIInput>().value = value;
 			else if (go.GetComponent<UIToggle>() != null)

@@ -130,6 +130,7 @@ namespace UnityEngine {
 			if (quitSent) return;
 			quitSent = true;
 			foreach (MonoBehaviour mb in live.ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationQuit", null, false);
+			foreach (MonoBehaviour mb in live.ToArray()) if (!mb.destroyed && mb.onEnabled) { mb.onEnabled = false; Call(mb, "OnDisable", null, false); }
 		}
 
 		// ---- player loop
