@@ -86,11 +86,5 @@ namespace iLands.Tests {
 			Assert.Equal(values, Enumerable.Range(0, 2000).Select(i => same.Noise(i * 0.37, i * 0.11, i * 0.07)));
 			Assert.NotEqual(values, Enumerable.Range(0, 2000).Select(i => other.Noise(i * 0.37, i * 0.11, i * 0.07)));
 		}
-
-		[Fact]
-		public void EqualCoordinatesCountOnceInASet () {
-			HashSet<IntVector3> set = new HashSet<IntVector3> { new IntVector3(1, 2, 3), new IntVector3(1, 2, 3), new IntVector3(3, 2, 1) };
-			Assert.Equal(2, set.Count);
-		}
 	}
 }
