@@ -25,7 +25,7 @@ namespace iLands.Tests {
 
 		// Completes a premium purchase, as the billing service would once paid.
 		public void Purchase() {
-			Soomla.StoreEvents.OnMarketPurchase(new Soomla.PurchasableVirtualItem("premium"), "token", "payload");
+			Soomla.StoreEvents.OnMarketPurchase(StoreAssets.PREMIUM, "token", "payload");
 		}
 
 		// Runs the command lines and returns all they printed.

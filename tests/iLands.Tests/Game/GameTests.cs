@@ -142,5 +142,22 @@ namespace iLands.Tests {
 			Assert.Equal(1, Roots("Network"));
 			Assert.Equal(1, Roots("UI Root"));
 		}
+
+		[Fact]
+		public void HourDrivesTheSkyAndWaterAroundTheCameraGivesTheUnderwaterColours() {
+			TestGame game = Play();
+			GameObject scene = GameObject.Find("Game");
+			scene.GetComponent<TimeBehavior>().hourOfDay = 7.5f;
+			game.Run("frames 1");
+			Assert.Equal(1.2f, GameObject.Find("Sky Dome").GetComponent<TOD_Sky>().Atmosphere.Brightness, 2);
+			Assert.Equal(scene.GetComponent<GameBehavior>().ambientColor, RenderSettings.ambientLight);
+
+			Vector3 eye = Camera.main.transform.position;
+			for (int z = 33; z <= (int) eye.y + 1; z++)
+				World.gameInstance.SetBlockType((int) eye.x, (int) eye.z, z, BlockType.Water);
+			game.Run("frames 2");
+			Assert.Equal(scene.GetComponent<GameBehavior>().waterColor, RenderSettings.ambientLight);
+			Assert.Equal(0.04f, RenderSettings.fogDensity);
+		}
 	}
 }
