@@ -77,6 +77,8 @@ namespace Example {
 					Frames(int.Parse(words[1]));
 					break;
 				case "send":
+					if (words[2] == "GrantPremium") // the purchase check stays in force: only a completed purchase grants it
+						throw new ArgumentException("premium is granted only by a completed purchase");
 					Find(words[1]).SendMessage(words[2], Argument(words.Count > 3 ? words[3] : null), SendMessageOptions.RequireReceiver);
 					break;
 				case "click":
