@@ -2,7 +2,7 @@
 using UnityEngine;
 
 public class UIButtonColor : MonoBehaviour {
-	public enum State { Normal, Hover, Pressed, Disabled }
+	public enum State { Normal, Pressed }
 
 	public Color defaultColor = Color.white;
 	public Color pressed = new Color(0.72f, 0.72f, 0.72f);

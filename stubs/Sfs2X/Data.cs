@@ -32,20 +32,16 @@ namespace Sfs2X.Entities.Data {
 		ISFSArray GetSFSArray(string key);
 		void PutBool(string key, bool value);
 		void PutByte(string key, byte value);
-		void PutInt(string key, int value);
-		void PutLong(string key, long value);
 		void PutFloat(string key, float value);
 		void PutUtfString(string key, string value);
 		void PutFloatArray(string key, float[] value);
 		void PutByteArray(string key, ByteArray value);
 		void PutSFSObject(string key, ISFSObject value);
-		void PutSFSArray(string key, ISFSArray value);
 	}
 
 	public interface ISFSArray {
 		int Size();
 		ISFSObject GetSFSObject(int index);
-		void AddSFSObject(ISFSObject value);
 	}
 
 	public class SFSObject : ISFSObject {

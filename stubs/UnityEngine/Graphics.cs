@@ -5,13 +5,12 @@ using System.IO;
 using System.IO.Compression;
 
 namespace UnityEngine {
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum FilterMode { Point, Bilinear }
 	public enum TextureWrapMode { Repeat, Clamp }
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12 }
+	public enum TextureFormat { RGBA32 = 4, DXT1 = 10 }
 
 	public struct CombineInstance {
 		public Mesh mesh;
-		public int subMeshIndex;
 		public Matrix4x4 transform;
 	}
 
@@ -42,7 +41,6 @@ namespace UnityEngine {
 			}
 			box.SetMinMax(min, max);
 		}
-		public void RecalculateNormals() { }
 
 		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true) {
 			int nv = 0, nt = 0;
@@ -85,7 +83,6 @@ namespace UnityEngine {
 		public int height { get { return h; } }
 		public FilterMode filterMode = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode;
-		public int anisoLevel = 1;
 	}
 
 	public sealed class Texture2D : Texture {
@@ -264,11 +261,9 @@ namespace UnityEngine {
 
 	public class TextMesh : Component {
 		public string text = "";
-		public Color color = Color.white;
 	}
 
 	public static class RenderSettings {
-		public static bool fog;
 		public static Color ambientLight, fogColor;
 		public static float fogDensity;
 	}

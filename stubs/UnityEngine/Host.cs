@@ -29,7 +29,7 @@ namespace UnityEngine {
 		internal static List<Object> pendingDestroy = new List<Object>();
 		internal static List<Collider> colliders = new List<Collider>();
 		internal static List<Camera> cameras = new List<Camera>();
-		internal static int frameCount, levelFrame, loadedLevel;
+		internal static int frameCount, levelFrame;
 		static List<MonoBehaviour> live = new List<MonoBehaviour>(), pendingStart = new List<MonoBehaviour>();
 		static List<Coroutine> coroutines = new List<Coroutine>();
 		static List<string> sceneNames = new List<string>();
@@ -65,7 +65,7 @@ namespace UnityEngine {
 			sceneRoots.Clear(); pendingDestroy.Clear(); colliders.Clear(); cameras.Clear();
 			live.Clear(); pendingStart.Clear(); coroutines.Clear(); sceneNames.Clear(); builders.Clear();
 			started = building = quit = quitSent = false;
-			cloning = 0; pendingLevel = -1; frameCount = levelFrame = loadedLevel = 0;
+			cloning = 0; pendingLevel = -1; frameCount = levelFrame = 0;
 			Input.Clear();
 			PlayerPrefs.prefs = null;
 		}
@@ -116,7 +116,6 @@ namespace UnityEngine {
 		static void Load(int index, bool first) {
 			foreach (GameObject root in sceneRoots.ToArray()) if (!root.keep) DestroyNow(root);
 			pendingLevel = -1;
-			loadedLevel = index;
 			levelFrame = frameCount;
 			building = true;
 			try { builders[index](); } finally { building = false; }
@@ -150,13 +149,6 @@ namespace UnityEngine {
 				Sleep(go);
 				foreach (Coroutine c in coroutines) if (!c.owner.go.activeInHierarchy) c.done = true;
 			}
-		}
-
-		internal static void EnabledChanged(Behaviour b) {
-			MonoBehaviour mb = b as MonoBehaviour;
-			if (mb == null || !mb.awoken || !mb.go.activeInHierarchy) return;
-			if (mb.on && !mb.onEnabled) { mb.onEnabled = true; Call(mb, "OnEnable", null, false); }
-			else if (!mb.on && mb.onEnabled) { mb.onEnabled = false; Call(mb, "OnDisable", null, false); }
 		}
 
 		static void Awaken(GameObject go) {

@@ -35,7 +35,6 @@ namespace UnityEngine {
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) {
 			this.name = name;
 			transform = new Transform();
@@ -73,11 +72,6 @@ namespace UnityEngine {
 			foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public T[] GetComponents<T>() where T : class {
-			List<T> list = new List<T>();
-			foreach (Component c in components) if (!c.destroyed && c is T t) list.Add(t);
-			return list.ToArray();
-		}
 		public T GetComponentInChildren<T>() where T : class {
 			if (!activeInHierarchy) return null;
 			T c = GetComponent<T>();
@@ -97,8 +91,6 @@ namespace UnityEngine {
 		}
 
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
 			if (!activeInHierarchy) return;
@@ -135,13 +127,7 @@ namespace UnityEngine {
 		public override string name { get { return go.name; } set { go.name = value; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public T GetComponent<T>() where T : class { return go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
-		public T[] GetComponents<T>() where T : class { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() where T : class { return go.GetComponentInChildren<T>(); }
-		public T GetComponentInParent<T>() where T : class { return go.GetComponentInParent<T>(); }
-		public Renderer renderer { get { return go.renderer; } }
-		public Collider collider { get { return go.collider; } }
-		public Camera camera { get { return go.camera; } }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(methodName, value, options); }
 		internal virtual void Added() { }
 		internal virtual void Cloned() { }
@@ -150,10 +136,6 @@ namespace UnityEngine {
 
 	public class Behaviour : Component {
 		internal bool on = true;
-		public bool enabled {
-			get { return on; }
-			set { if (on != value) { on = value; Host.EnabledChanged(this); } }
-		}
 		public bool isActiveAndEnabled { get { return on && go.activeInHierarchy; } }
 	}
 
@@ -202,10 +184,8 @@ namespace UnityEngine {
 			return new Vector3(p.x / ls.x, p.y / ls.y, p.z / ls.z);
 		}
 		public void LookAt(Vector3 target) { rotation = Quaternion.LookRotation(target - position); }
-		public void LookAt(Transform target) { LookAt(target.position); }
 
 		public Transform parent { get { return parentT; } set { SetParent(value, true); } }
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays) {
 			if (p == parentT) return;
 			Vector3 wp = position, wsc = lossyScale;

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public struct RaycastHit {
-		public Vector3 point, normal;
+		public Vector3 point;
 		public float distance;
 		public Collider collider;
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public struct LayerMask {
@@ -38,10 +37,6 @@ namespace UnityEngine {
 		public bool enabled = true, isTrigger;
 		internal bool Usable { get { return enabled && !destroyed && go.activeInHierarchy; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
-			hitInfo = new RaycastHit { distance = maxDistance };
-			return Hit(ray, ref hitInfo);
-		}
 		// Replaces hit when this collider is hit nearer than hit.distance.
 		internal virtual bool Hit(Ray ray, ref RaycastHit hit) { return false; }
 		// World boxes of this collider's parts inside region (what a CharacterController stops at).
@@ -62,9 +57,7 @@ namespace UnityEngine {
 			float t; int axis;
 			Bounds b = bounds;
 			if (!Slab(b, ray.origin, ray.direction, out t, out axis) || t < 0 || t >= hit.distance) return false;
-			Vector3 n = Vector3.zero;
-			n[axis] = ray.direction[axis] > 0 ? -1 : 1;
-			hit = new RaycastHit { point = ray.GetPoint(t), normal = n, distance = t, collider = this };
+			hit = new RaycastHit { point = ray.GetPoint(t), distance = t, collider = this };
 			return true;
 		}
 		internal override void Boxes(Bounds region, List<Bounds> boxes) { boxes.Add(bounds); }
@@ -95,7 +88,6 @@ namespace UnityEngine {
 		int[] tris = new int[0];
 		Bounds localBounds;
 		Matrix4x4 matrix;
-		public bool convex;
 		// Unity cooks the mesh when it is assigned: later edits of the mesh need a new assignment.
 		public Mesh sharedMesh {
 			get { return mesh; }
@@ -141,9 +133,7 @@ namespace UnityEngine {
 				if (w < 0 || u + w > 1) continue;
 				float t = Vector3.Dot(e2, q) * inv;
 				if (t < 0 || t >= hit.distance) continue;
-				Vector3 n = Vector3.Cross(e1, e2).normalized;
-				if (Vector3.Dot(n, d) > 0) n = -n;
-				hit = new RaycastHit { point = o + d * t, normal = n, distance = t, collider = this };
+				hit = new RaycastHit { point = o + d * t, distance = t, collider = this };
 				found = true;
 			}
 			return found;
@@ -166,19 +156,15 @@ namespace UnityEngine {
 	public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
 	public class ControllerColliderHit {
-		public CharacterController controller;
 		public Collider collider;
-		public Vector3 point, normal, moveDirection;
-		public float moveLength;
+		public Vector3 point, normal;
 		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
 	}
 
 	// Moves as a box of its radius and height, axis by axis (up/down first), stopping at the boxes of collider triangles.
 	public class CharacterController : Collider {
 		public float radius = 0.5f, height = 2;
 		public Vector3 center;
-		public bool isGrounded;
 		const float gap = 0.001f, eps = 0.0001f;
 		readonly List<Bounds> boxes = new List<Bounds>();
 		readonly List<Collider> owners = new List<Collider>();
@@ -222,21 +208,20 @@ namespace UnityEngine {
 				normal[axis] = motion[axis] > 0 ? -1 : 1;
 				flags |= axis != 1 ? CollisionFlags.Sides : motion[axis] < 0 ? CollisionFlags.Below : CollisionFlags.Above;
 				hits.Add(new ControllerColliderHit {
-					controller = this, collider = owners[hitIndex], normal = normal,
-					point = box.center - Vector3.Scale(normal, box.extents), moveDirection = motion.normalized, moveLength = motion.magnitude
+					collider = owners[hitIndex], normal = normal,
+					point = box.center - Vector3.Scale(normal, box.extents)
 				});
 			}
 			transform.position = box.center - center;
-			isGrounded = (flags & CollisionFlags.Below) != 0;
 			foreach (ControllerColliderHit hit in hits) SendMessage("OnControllerColliderHit", hit, SendMessageOptions.DontRequireReceiver);
 			return flags;
 		}
 	}
 
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, Depth = 3 }
 
 	public class Camera : Behaviour {
-		public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, orthographicSize = 5, depth;
+		public float fieldOfView = 60, nearClipPlane = 0.3f, orthographicSize = 5, depth;
 		public bool orthographic;
 		public int cullingMask = -1;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;

@@ -8,19 +8,17 @@ using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine {
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Began, Stationary, Ended, Canceled }
 	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319 }
 
 	public struct Touch {
-		public int fingerId, tapCount;
 		public Vector2 position;
-		public float deltaTime;
 		public TouchPhase phase;
 	}
 
 	// Touches and keys come from the host (Host.Tap, Host.Hold, Host.KeyUp), one phase a frame.
 	public static class Input {
-		sealed class Scripted { public Vector2 position; public TouchPhase[] phases; public int step, finger = -1; }
+		sealed class Scripted { public Vector2 position; public TouchPhase[] phases; public int step; }
 		static List<Scripted> scripted = new List<Scripted>();
 		static Touch[] current = new Touch[0];
 		static HashSet<KeyCode> keysNow = new HashSet<KeyCode>();
@@ -30,8 +28,7 @@ namespace UnityEngine {
 		internal static void Advance() {
 			List<Touch> list = new List<Touch>();
 			foreach (Scripted s in scripted) {
-				if (s.finger < 0) { int f = 0; while (scripted.Exists(o => o.finger == f)) f++; s.finger = f; }
-				list.Add(new Touch { fingerId = s.finger, position = s.position, phase = s.phases[s.step++], deltaTime = Time.deltaTime, tapCount = 1 });
+				list.Add(new Touch { position = s.position, phase = s.phases[s.step++] });
 			}
 			scripted.RemoveAll(s => s.step >= s.phases.Length);
 			current = list.ToArray();
@@ -41,13 +38,11 @@ namespace UnityEngine {
 		internal static void Clear() { scripted.Clear(); current = new Touch[0]; keysNow.Clear(); keysNext.Clear(); }
 
 		public static Touch[] touches { get { return (Touch[])current.Clone(); } }
-		public static int touchCount { get { return current.Length; } }
 		public static bool GetKeyUp(KeyCode key) { return keysNow.Contains(key); }
 	}
 
 	public static class Time {
 		public static float deltaTime { get { return 1 / 60f; } }
-		public static float fixedDeltaTime { get { return 1 / 60f; } }
 		public static float time { get { return Host.frameCount / 60f; } }
 		public static float timeSinceLevelLoad { get { return (Host.frameCount - Host.levelFrame) / 60f; } }
 	}
@@ -59,8 +54,6 @@ namespace UnityEngine {
 
 	public static class Application {
 		public static void LoadLevel(string name) { Host.LoadLevel(name); }
-		public static void LoadLevel(int index) { Host.LoadLevel(index); }
-		public static int loadedLevel { get { return Host.loadedLevel; } }
 		public static void Quit() { Host.quit = true; }
 		public static bool isWebPlayer { get { return false; } }
 		public static string persistentDataPath { get { return Host.dataPath; } }
@@ -93,11 +86,8 @@ namespace UnityEngine {
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		readonly Task task;
 		byte[] data = new byte[0];
-		string failure;
-		public readonly string url;
 
 		public WWW(string url) {
-			this.url = url;
 			string target = url;
 			Uri uri;
 			string address;
@@ -107,14 +97,11 @@ namespace UnityEngine {
 				try {
 					HttpResponseMessage response = await client.GetAsync(target);
 					data = await response.Content.ReadAsByteArrayAsync();
-					if (!response.IsSuccessStatusCode) failure = (int)response.StatusCode + " " + response.ReasonPhrase;
-				} catch (Exception e) {
-					failure = e.Message;
+				} catch (Exception) {
 				}
 			});
 		}
 		public bool isDone { get { return task.IsCompleted; } }
-		public string error { get { return isDone ? failure : null; } }
 		public byte[] bytes { get { return isDone ? data : new byte[0]; } }
 		public string text { get { return isDone ? Encoding.UTF8.GetString(data) : ""; } }
 		public void LoadImageIntoTexture(Texture2D texture) { texture.LoadImage(bytes); }
@@ -123,7 +110,6 @@ namespace UnityEngine {
 
 	public static class Debug {
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void LogWarning(object message) { Console.WriteLine(message); }
 		public static void LogError(object message) { Console.WriteLine(message); }
 		public static void LogException(Exception exception) { Console.WriteLine(exception); }
 	}
