@@ -76,11 +76,6 @@ namespace Example {
 				case "frames":
 					Frames(int.Parse(words[1]));
 					break;
-				case "send":
-					if (words[2] == "GrantPremium") // the purchase check stays in force: only a completed purchase grants it
-						throw new ArgumentException("premium is granted only by a completed purchase");
-					Find(words[1]).SendMessage(words[2], Argument(words.Count > 3 ? words[3] : null), SendMessageOptions.RequireReceiver);
-					break;
 				case "click":
 					Click(Find(words[1]));
 					break;
@@ -112,16 +107,6 @@ namespace Example {
 			return float.Parse(text, CultureInfo.InvariantCulture);
 		}
 
-		static object Argument(string text) {
-			int number;
-			bool flag;
-			if (text == null)
-				return null;
-			if (int.TryParse(text, out number))
-				return number;
-			return bool.TryParse(text, out flag) ? (object) flag : text;
-		}
-
 		// Frames of 1/60 s, paced to at most 60 a second so that sockets and web requests can answer.
 		static void Frames(int count) {
 			Stopwatch clock = Stopwatch.StartNew();
@@ -134,7 +119,7 @@ namespace Example {
 		}
 
 		// "A/B/C" from a root, inactive objects too; "Name[2]" is the third child of that name.
-		static GameObject Find(string path) {
+		public static GameObject Find(string path) {
 			Transform found = null;
 			foreach (string part in path.Split('/')) {
 				string name = part;

@@ -52,7 +52,7 @@ namespace GameServer {
 					SetPermission(account.id, query["permission"] == "1");
 					return "200 OK";
 				default:
-					if (!path.StartsWith("/pictures/")) {
+					if (!path.StartsWith("/pictures/") || !accounts.ContainsKey(Path.GetFileNameWithoutExtension(path))) {
 						body = Encoding.UTF8.GetBytes("Not Found");
 						return "404 Not Found";
 					}

@@ -1,8 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine): Mesh, textures, materials, shaders, renderers, TextMesh and RenderSettings (drawing only keeps values).
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
 
 namespace UnityEngine {
 	public enum FilterMode { Point, Bilinear }
@@ -87,9 +85,8 @@ namespace UnityEngine {
 
 	public sealed class Texture2D : Texture {
 		Color[] px;
-		public TextureFormat format;
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { w = width; h = height; this.format = format; }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { w = width; h = height; }
 
 		Color[] pixels { get { return px ?? (px = new Color[w * h]); } }
 		public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)]; }
@@ -137,55 +134,6 @@ namespace UnityEngine {
 				rects[i] = new Rect((float)xs[i] / size, (float)ys[i] / size, (float)t.w / size, (float)t.h / size);
 			}
 			return rects;
-		}
-
-		// PNG (8 bits a channel: grey, RGB or RGBA, not interlaced); anything else gives Unity's 8x8 error texture.
-		public bool LoadImage(byte[] data) {
-			int width = 0, height = 0;
-			Color[] decoded = null;
-			try { decoded = Png(data, out width, out height); } catch (Exception) { }
-			if (decoded == null) {
-				Resize(8, 8);
-				for (int i = 0; i < 64; i++) pixels[i] = new Color(1, 0, 0.5f, 1);
-				return false;
-			}
-			w = width; h = height; px = decoded;
-			return true;
-		}
-
-		static int Int(byte[] d, int p) { return d[p] << 24 | d[p + 1] << 16 | d[p + 2] << 8 | d[p + 3]; }
-
-		static Color[] Png(byte[] d, out int w, out int h) {
-			w = h = 0;
-			int type = -1;
-			MemoryStream idat = new MemoryStream();
-			for (int p = 8; d.Length > 8 && d[1] == 'P' && p + 8 <= d.Length; p += 12 + Int(d, p)) {
-				string chunk = System.Text.Encoding.ASCII.GetString(d, p + 4, 4);
-				if (chunk == "IHDR" && d[p + 16] == 8 && d[p + 20] == 0) { w = Int(d, p + 8); h = Int(d, p + 12); type = d[p + 17]; }
-				else if (chunk == "IDAT") idat.Write(d, p + 8, Int(d, p));
-			}
-			int ch = type == 0 ? 1 : type == 2 ? 3 : type == 6 ? 4 : 0;
-			if (ch == 0 || w <= 0 || h <= 0) return null;
-			MemoryStream raw = new MemoryStream();
-			idat.Position = 0;
-			using (ZLibStream z = new ZLibStream(idat, CompressionMode.Decompress)) z.CopyTo(raw);
-			byte[] r = raw.ToArray(), prev = new byte[w * ch], cur = new byte[w * ch];
-			Color[] result = new Color[w * h];
-			for (int y = 0; y < h; y++) {
-				int filter = r[y * (w * ch + 1)];
-				Array.Copy(r, y * (w * ch + 1) + 1, cur, 0, w * ch);
-				for (int i = 0; i < cur.Length; i++) {
-					int a = i >= ch ? cur[i - ch] : 0, b = prev[i], c = i >= ch ? prev[i - ch] : 0, pa = Math.Abs(b - c), pb = Math.Abs(a - c), pc = Math.Abs(a + b - 2 * c);
-					cur[i] += (byte)(filter == 1 ? a : filter == 2 ? b : filter == 3 ? (a + b) / 2 : filter == 4 ? (pa <= pb && pa <= pc ? a : pb <= pc ? b : c) : 0);
-				}
-				for (int x = 0; x < w; x++) {
-					int o = x * ch;
-					result[(h - 1 - y) * w + x] = ch == 1 ? new Color(cur[o] / 255f, cur[o] / 255f, cur[o] / 255f)
-						: new Color(cur[o] / 255f, cur[o + 1] / 255f, cur[o + 2] / 255f, ch == 4 ? cur[o + 3] / 255f : 1);
-				}
-				byte[] swap = prev; prev = cur; cur = swap;
-			}
-			return result;
 		}
 	}
 

@@ -79,16 +79,6 @@ namespace UnityEngine {
 		}
 		public static void KeyUp(KeyCode key) { Input.keysNext.Add(key); }
 
-		public static GameObject FindPath(string path) {
-			int slash = path.IndexOf('/');
-			string first = slash < 0 ? path : path.Substring(0, slash);
-			foreach (GameObject root in sceneRoots.ToArray()) {
-				if (root.name != first) continue;
-				Transform t = slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
-				if (t != null) return t.gameObject;
-			}
-			return null;
-		}
 		public static IEnumerable<GameObject> roots { get { return sceneRoots.ToArray(); } }
 
 		// Takes an object tree out of the scene: a prefab asset that Instantiate copies.
@@ -359,8 +349,7 @@ namespace UnityEngine {
 		static void CopyFields(MonoBehaviour from, MonoBehaviour to, Dictionary<Object, Object> map) {
 			for (Type t = from.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					bool auto = f.Name.EndsWith("k__BackingField") && t.GetProperty(f.Name.Substring(1, f.Name.IndexOf('>') - 1))?.GetMethod?.IsPublic == true;
-					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || auto || f.IsDefined(typeof(SerializeField))) || !Serialized(f.FieldType)) continue;
+					if (f.IsInitOnly || !f.IsPublic || !Serialized(f.FieldType)) continue;
 					f.SetValue(to, Remap(f.GetValue(from), map));
 				}
 		}
@@ -390,7 +379,4 @@ namespace UnityEngine {
 			return memberwise.Invoke(v, null);
 		}
 	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SerializeField : Attribute { }
 }

@@ -34,7 +34,7 @@ namespace UnityEngine {
 	}
 
 	public class Collider : Component {
-		public bool enabled = true, isTrigger;
+		public bool enabled = true;
 		internal bool Usable { get { return enabled && !destroyed && go.activeInHierarchy; } }
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		// Replaces hit when this collider is hit nearer than hit.distance.
@@ -180,7 +180,7 @@ namespace UnityEngine {
 			region.extents += Vector3.one * 0.1f;
 			boxes.Clear(); owners.Clear();
 			foreach (Collider c in Host.colliders) {
-				if (!c.Usable || c.isTrigger || c is CharacterController || c.transform.IsUnder(transform) || !c.bounds.Intersects(region)) continue;
+				if (!c.Usable || c is CharacterController || c.transform.IsUnder(transform) || !c.bounds.Intersects(region)) continue;
 				c.Boxes(region, boxes);
 				while (owners.Count < boxes.Count) owners.Add(c);
 			}

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine {
 	public enum TouchPhase { Began, Stationary, Ended, Canceled }
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319 }
+	public enum KeyCode { Return = 13, Escape = 27 }
 
 	public struct Touch {
 		public Vector2 position;
@@ -104,7 +104,7 @@ namespace UnityEngine {
 		public bool isDone { get { return task.IsCompleted; } }
 		public byte[] bytes { get { return isDone ? data : new byte[0]; } }
 		public string text { get { return isDone ? Encoding.UTF8.GetString(data) : ""; } }
-		public void LoadImageIntoTexture(Texture2D texture) { texture.LoadImage(bytes); }
+		public void LoadImageIntoTexture(Texture2D texture) { } // drawing only: the picture is not decoded
 		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
 	}
 

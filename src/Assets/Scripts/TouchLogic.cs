@@ -10,7 +10,14 @@ public class TouchLogic : MonoBehaviour {
 		}
 	}
 	
+	// A tap that a camera drawn over the main one takes (it hits one of that camera's colliders) is not a tap on the world
 	protected virtual bool IsTapOnThis(Touch touch) {
+		foreach (Camera camera in Camera.allCameras) {
+			RaycastHit hit;
+			if (camera.depth > Camera.main.depth && Physics.Raycast(camera.ScreenPointToRay(touch.position), out hit, float.PositiveInfinity, camera.cullingMask)) {
+				return false;
+			}
+		}
 		return true;
 	}
 	

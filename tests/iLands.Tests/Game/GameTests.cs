@@ -13,7 +13,8 @@ namespace iLands.Tests {
 		static TestGame Play() {
 			TestGame game = new TestGame();
 			DatabaseHelper.ExecuteNonQuery("UPDATE world SET id = 2, type = 1, seed = 1"); // not world 1: edits are saved under the played world
-			game.Run("frames 1", "send Network StartSoloGame", "frames 1", "click \"UI Root/Game Window/Window/Play Button\"", "frames 150");
+			game.OpenSoloList();
+			game.Run("click \"UI Root/Game Window/Window/Play Button\"", "frames 150");
 			return game;
 		}
 
@@ -46,15 +47,6 @@ namespace iLands.Tests {
 		}
 
 		[Fact]
-		public void LockedBlockOffersPremium() {
-			TestGame game = Play();
-			game.Run("tap " + Bar + "Inventory Icon\"", "frames 2", "tap \"GUI/Inventory/Item 21\"", "frames 2");
-			Assert.StartsWith("Premium Window: active", game.Run("show \"NGUI/Premium Window\""));
-			Assert.StartsWith("Inventory: inactive", game.Run("show GUI/Inventory"));
-			Assert.Contains("Item 1\n    Block, block Rock\n", game.Run("show " + Bar + "Build Items\""));
-		}
-
-		[Fact]
 		public void TapBuildsTheSelectedBlockAndSavesIt() {
 			TestGame game = Play();
 			Assert.StartsWith("block 64 66 33: Rock, flags none, sky light 0", game.Run("tap 480 320", "frames 2", "block 64 66 33"));
@@ -75,6 +67,32 @@ namespace iLands.Tests {
 		}
 
 		[Fact]
+		public void MiningNextToWaterFillsTheBlockAndTheHollowBelowItWithWater() {
+			TestGame game = Play();
+			World.gameInstance.SetBlockType(64, 67, 32, BlockType.Water);
+			World.gameInstance.SetBlockType(64, 66, 31, BlockType.Air, false);
+			game.Run("tap " + Bar + "Destroy Icon\"", "frames 30", "tap 480 320", "frames 2");
+			Assert.StartsWith("block 64 66 32: Water, flags IsWaterSurface", game.Run("block 64 66 32"));
+			Assert.StartsWith("block 64 66 31: Water, flags none, sky light 14", game.Run("block 64 66 31"));
+			Assert.Equal((long) BlockType.Water, Scalar("SELECT block_type FROM world_updates WHERE world_id = 2 AND x = 64 AND y = 66 AND z = 31"));
+		}
+
+		// Taps that the GUI's camera takes (item bar, inventory, overlay) leave the wall ahead as it is.
+		[Fact]
+		public void TapsOnTheGUIAreNotTapsOnTheWorld() {
+			TestGame game = Play();
+			for (int x = 58; x <= 70; x ++)
+				for (int z = 33; z <= 40; z ++)
+					World.gameInstance.SetBlockType(x, 66, z, BlockType.Stone);
+			game.Run("frames 10", "tap " + Bar + "Build Items/Item 2\"", "frames 31", "tap " + Bar + "Inventory Icon\"", "frames 31",
+				"tap \"GUI/Inventory/Item 3\"", "frames 31", "tap " + Bar + "Destroy Icon\"", "frames 31", "key Escape", "frames 1", "tap GUI/Overlay", "frames 31");
+			Assert.StartsWith("Game Menu: inactive", game.Run("show \"NGUI/Game Menu\""));
+			Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM world_updates"));
+			game.Run("tap 480 320", "frames 2"); // a tap on the wall mines it
+			Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM world_updates WHERE block_type = 0"));
+		}
+
+		[Fact]
 		public void HoldingTheMovePadWalksForward() {
 			TestGame game = Play();
 			game.Run("hold 120 200 60", "frames 62");
@@ -90,18 +108,6 @@ namespace iLands.Tests {
 			Assert.True(PlayerY(game) > 35, "y " + PlayerY(game));
 			game.Run("frames 40");
 			Assert.Equal(34, PlayerY(game), 2);
-		}
-
-		[Fact]
-		public void FlightButtonIsForPremiumOnly() {
-			TestGame game = Play();
-			Assert.StartsWith("Flight Button: inactive", game.Run("show \"NGUI/Navigation Panel/Flight Button\""));
-			Assert.Equal("not clicked: inactive\n", game.Run("click \"NGUI/Navigation Panel/Flight Button\""));
-
-			game.Purchase();
-			game.Run("click \"NGUI/Navigation Panel/Flight Button\"", "frames 1");
-			Assert.Contains("Flight Button, button enabled Pressed", game.Run("show \"NGUI/Navigation Panel\""));
-			Assert.True(GameObject.Find("Player").GetComponent<PlayerBehavior>().flyMode);
 		}
 
 		[Fact]
@@ -136,7 +142,7 @@ namespace iLands.Tests {
 			Assert.Contains("Main Menu: active", menu);
 			Assert.Null(GameObject.Find("Player"));
 
-			game.Run("send Network StartSoloGame", "frames 1", "click \"UI Root/Game Window/Window/Play Button\"", "frames 2");
+			game.Run("click \"UI Root/Main Menu/Buttons/Solo\"", "frames 1", "click \"UI Root/Game Window/Window/Play Button\"", "frames 2");
 			Assert.StartsWith("block 64 66 33: Rock", game.Run("block 64 66 33"));
 			Assert.InRange(GameObject.Find("Game").GetComponent<TimeBehavior>().hourOfDay, hour, hour + 0.05);
 			Assert.Equal(1, Roots("Network"));

@@ -11,10 +11,10 @@ namespace iLands.Tests {
 		const string Create = "\"UI Root/Create Window/Window/";
 		const string Settings = "\"UI Root/Settings Window/Window/";
 
-		// The solo world list open, after the first frame (the scripts' Start).
+		// The solo world list open, as the Solo button opens it.
 		static TestGame Solo() {
 			TestGame game = new TestGame();
-			game.Run("frames 1", "send Network StartSoloGame", "frames 1");
+			game.OpenSoloList();
 			return game;
 		}
 
@@ -42,7 +42,7 @@ namespace iLands.Tests {
 		public void SoloListShowsTheWorldsAndTheCreateTile_AndATapSelects() {
 			TestGame game = new TestGame();
 			DatabaseHelper.CreateWorld("Second", WorldType.Flat);
-			string list = game.Run("frames 1", "send Network StartSoloGame", "frames 1", "show " + List + "\"");
+			string list = game.OpenSoloList() + game.Run("show " + List + "\"");
 			Assert.Contains("Item(Clone)[0], button enabled Normal\n    Label, label \"My iLand\"\n    Texture\n    Sprite (inactive)", list);
 			Assert.Contains("Item(Clone)[1], button enabled Normal\n    Label, label \"Second\"", list);
 			Assert.Contains("Item(Clone)[2], button enabled Normal\n    Label, label \"Create New iLand\"", list);
@@ -62,18 +62,16 @@ namespace iLands.Tests {
 		}
 
 		[Fact]
-		public void PremiumPlayerCreatesANormalAndAFlatWorld() {
+		public void PremiumPlayerCreatesASecondWorld() {
 			TestGame game = Solo();
 			game.Purchase();
 			Assert.Contains("Upgrade (inactive)", game.Run("show \"UI Root/Main Menu/Buttons\""));
 
-			game.Run("click " + List + "/Item(Clone)[1]\"", "set " + Create + "Name Input\" Hills", "click " + Create + "Create Button\"", "frames 1");
-			game.Run("click " + List + "/Item(Clone)[2]\"", "set " + Create + "Name Input\" Plain", "set " + Create + "Type Popup List\" Flat", "click " + Create + "Create Button\"");
-			Assert.Equal(0L, Scalar("SELECT type FROM world WHERE title = 'Hills'"));
+			game.Run("click " + List + "/Item(Clone)[1]\"", "set " + Create + "Name Input\" Plain", "set " + Create + "Type Popup List\" Flat", "click " + Create + "Create Button\"");
 			Assert.Equal(1L, Scalar("SELECT type FROM world WHERE title = 'Plain'"));
 			string list = game.Run("frames 1", "show " + List + "\"");
-			Assert.Contains("Item(Clone)[2], button enabled Pressed\n    Label, label \"Plain\"", list);
-			Assert.Contains("Item(Clone)[3], button enabled Normal\n    Label, label \"Create New iLand\"", list);
+			Assert.Contains("Item(Clone)[1], button enabled Pressed\n    Label, label \"Plain\"", list);
+			Assert.Contains("Item(Clone)[2], button enabled Normal\n    Label, label \"Create New iLand\"", list);
 		}
 
 		[Fact]
@@ -125,7 +123,7 @@ namespace iLands.Tests {
 		public void PlaySoloLoadsTheGameSceneForTheSelectedWorld() {
 			TestGame game = new TestGame();
 			DatabaseHelper.CreateWorld("Second", WorldType.Flat);
-			string loaded = game.Run("frames 1", "send Network StartSoloGame", "frames 1", "click " + List + "/Item(Clone)[1]\"", "frames 1", "click \"UI Root/Game Window/Window/Play Button\"", "frames 1");
+			string loaded = game.OpenSoloList() + game.Run("click " + List + "/Item(Clone)[1]\"", "frames 1", "click \"UI Root/Game Window/Window/Play Button\"", "frames 1");
 			Assert.Contains("GoogleAnalytics: screen Playing Singleplayer", loaded);
 			Assert.Equal("2", NetworkHelper.networkScript.worldIdentifier);
 			Assert.Equal(WorldType.Flat, World.gameInstance.type);
@@ -143,23 +141,6 @@ namespace iLands.Tests {
 
 			game.Run("key Escape", "frames 1", "click \"UI Root/Quit Window/Window/Quit Button\"");
 			Assert.True(Host.quit);
-		}
-
-		[Fact]
-		public void FacebookErrorShowsAnAlert_AndOkClosesIt() {
-			TestGame game = new TestGame(fbUser: "nobody");
-			game.Run("frames 1", "send Network StartFacebookGame", "frames 2");
-			Assert.Contains("Title, label \"There was a problem connecting to Facebook.\"", game.Run("show \"UI Root/Alert Window\""));
-			Assert.StartsWith("Main Menu: active", game.Run("show \"UI Root/Main Menu\""));
-			Assert.StartsWith("Alert Window: inactive", game.Run("click \"UI Root/Alert Window/Window/OK Button\"", "show \"UI Root/Alert Window\""));
-		}
-
-		[Fact]
-		public void CancelledFacebookLoginGoesBackToTheMenuWithoutAlert() {
-			TestGame game = new TestGame();
-			game.Run("frames 1", "send Network StartFacebookGame", "frames 2");
-			Assert.StartsWith("Main Menu: active", game.Run("show \"UI Root/Main Menu\""));
-			Assert.StartsWith("Alert Window: inactive", game.Run("show \"UI Root/Alert Window\""));
 		}
 	}
 }

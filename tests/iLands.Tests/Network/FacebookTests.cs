@@ -1,3 +1,4 @@
+using Example;
 using UnityEngine;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace iLands.Tests {
 			Assert.Equal(new[] { "My iLand", "Add Friend", "Alice" }, Net.Items());
 			Assert.Equal("100002", NetworkHelper.networkScript.userName);
 			Assert.Equal("Bob", NetworkHelper.networkScript.displayName);
-			Transform list = Host.FindPath(Net.List).transform;
+			Transform list = Commands.Find(Net.List).transform;
 			Net.Until(game, () => list.GetChild(2).GetComponentInChildren<UITexture>().mainTexture != null);
 		}
 
@@ -22,8 +23,10 @@ namespace iLands.Tests {
 			TestGame game = Net.Login(server, user);
 			game.Run("frames 10");
 			Assert.Equal(alert, Net.Alert());
-			Assert.True(Host.FindPath("UI Root/Main Menu").activeSelf);
+			Assert.True(Commands.Find("UI Root/Main Menu").activeSelf);
 			Assert.False(FB.IsLoggedIn);
+			game.Run("click \"UI Root/Alert Window/Window/OK Button\"");
+			Assert.Null(Net.Alert());
 		}
 
 		[Fact]
@@ -31,16 +34,16 @@ namespace iLands.Tests {
 			TestGame game = Net.Login(server, "alice");
 			game.Run("click \"" + Net.List + "/Item(Clone)[1]\"");
 			const string window = "UI Root/Invite Window/Window/", friends = window + "Scroll View/Friend List";
-			Net.Until(game, () => Host.FindPath(friends).transform.childCount == 2);
-			Assert.Equal("Dave Dyer", Host.FindPath(friends).GetComponentInChildren<UILabel>().text);
+			Net.Until(game, () => Commands.Find(friends).transform.childCount == 2);
+			Assert.Equal("Dave Dyer", Commands.Find(friends).GetComponentInChildren<UILabel>().text);
 			game.Run("set \"" + window + "Search Input\" erin", "frames 70");
-			Assert.Equal(1, Host.FindPath(friends).transform.childCount);
-			UIButton invite = Host.FindPath(window + "Invite Button").GetComponent<UIButton>();
+			Assert.Equal(1, Commands.Find(friends).transform.childCount);
+			UIButton invite = Commands.Find(window + "Invite Button").GetComponent<UIButton>();
 			Assert.False(invite.isEnabled);
 			game.Run("click \"" + friends + "/Friend(Clone)\"");
 			Assert.True(invite.isEnabled);
 			game.Run("click \"" + window + "Invite Button\"", "frames 3");
-			Assert.False(Host.FindPath("UI Root/Invite Window").activeSelf);
+			Assert.False(Commands.Find("UI Root/Invite Window").activeSelf);
 		}
 	}
 }

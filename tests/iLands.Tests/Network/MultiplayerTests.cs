@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Example;
 using Sfs2X.Entities.Data;
 using UnityEngine;
 using Xunit;
@@ -68,14 +69,19 @@ namespace iLands.Tests {
 			TestGame game;
 			Peer bob = BobVisitsAlice(out game);
 			World world = World.gameInstance;
-			bob.Send("buildBlock", d => d.PutSFSObject("block", Block(BlockType.Glass, 64, 64, 62).ToSFSObject()));
+			bob.Send("buildBlock", d => d.PutSFSObject("block", Block(BlockType.Glass, 64, 64, 50).ToSFSObject()));
 			bob.Send("mineBlock", d => { d.PutSFSObject("block", Block(BlockType.Stone, 64, 64, 20).ToSFSObject()); d.PutByte("fillType", (byte) BlockType.Water); });
 			Net.Until(game, () => world.GetBlockType(64, 64, 20) == BlockType.Water);
-			Assert.Equal(BlockType.Glass, world.GetBlockType(64, 64, 62));
+			Assert.Equal(BlockType.Glass, world.GetBlockType(64, 64, 50));
 
-			NetworkHelper.networkScript.MineBlock(Block(BlockType.Sand, 5, 6, 7), BlockType.Air);
-			NetworkBlockUpdate removed = new NetworkBlockUpdate(bob.Data("removeBlock"));
-			Assert.Equal(new object[] { 7, BlockType.Air }, new object[] { removed.coords[0].z, removed.blockType });
+			// Alice lands and builds against a wall just ahead of her: Bob is told.
+			Net.Until(game, () => GameObject.Find("Player").GetComponent<CharacterMotor>().grounded);
+			Vector3 eye = Camera.main.transform.position;
+			for (int x = -6; x <= 6; x ++)
+				for (int z = -4; z <= 2; z ++)
+					world.SetBlockType((int) eye.x + x, (int) eye.z + 2, (int) eye.y + z, BlockType.Stone);
+			game.Run("frames 31", "tap 480 320", "frames 2");
+			Assert.Equal(BlockType.Rock, new NetworkBlockUpdate(bob.Data("addBlock")).blockType);
 		}
 
 		[Fact]
@@ -84,7 +90,7 @@ namespace iLands.Tests {
 			Peer bob = BobVisitsAlice(out game);
 			game.Run("click \"NGUI/Navigation Panel/Chat Button\"", "frames 2");
 			foreach (string message in new[] { "  ", "hello bob" })
-				game.Run("set \"NGUI/Chat Window/Input\" \"" + message + "\"", "send \"NGUI/Chat Window\" InputSubmitted");
+				game.Run("set \"NGUI/Chat Window/Input\" \"" + message + "\"", "key Return", "frames 1");
 			bob.Send("sendChat", d => d.PutUtfString("message", "hi alice"));
 			Assert.Equal("hello bob", bob.Data("sendChat").GetUtfString("message"));
 			Net.Until(game, () => Net.Chat().Contains("bob:[-] hi alice"));
@@ -111,7 +117,7 @@ namespace iLands.Tests {
 			alice.Join("alice", "alice");
 			alice.Spawn();
 			TestGame game = Net.Play(server, "bob", 2);
-			GameObject bar = Host.FindPath("GUI/Item Bar");
+			GameObject bar = Commands.Find("GUI/Item Bar");
 			Assert.False(bar.activeSelf);
 			alice.Send("setPermission", d => d.PutBool("permission", true));
 			Net.Until(game, () => bar.activeSelf);
@@ -121,9 +127,9 @@ namespace iLands.Tests {
 		[Fact]
 		public void HourFollowsServerTimeAndIdleOrALostConnectionReturnsToTheMenu() {
 			TestGame game = Net.Play(server, "alice", 0);
-			TimeBehavior time = new GameObject("Clock").AddComponent<TimeBehavior>();
-			time.ProcessServerTime(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-			Assert.InRange(GameObject.Find("Game").GetComponent<TimeBehavior>().hourOfDay, time.hourOfDay - 1f, time.hourOfDay + 1f);
+			// A day of one minute and a night of one minute from 6 o'clock at the epoch: 24 hours every 120 s of server time.
+			float hour = DateTimeOffset.UtcNow.ToUnixTimeSeconds() % 120 / 5f + 6;
+			Assert.InRange((GameObject.Find("Game").GetComponent<TimeBehavior>().hourOfDay - hour + 36) % 24, 11f, 13f);
 			GameObject.Find("Player").GetComponent<PlayerBehavior>().idlePeriod = 0.5f;
 			Net.Alerted(game, "Disconnected from server.");
 			game.Run("click \"UI Root/Main Menu/Buttons/Facebook\"", "frames 2");

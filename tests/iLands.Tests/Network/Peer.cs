@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
+using Example;
 using Facebook.MiniJSON;
 using GameServer;
 using Sfs2X;
@@ -121,7 +122,7 @@ namespace iLands.Tests {
 		}
 
 		public static string[] Items() {
-			Transform list = Host.FindPath(List).transform;
+			Transform list = Commands.Find(List).transform;
 			return Enumerable.Range(0, list.childCount).Select(i => list.GetChild(i).GetComponentInChildren<UILabel>().text).ToArray();
 		}
 
@@ -135,11 +136,11 @@ namespace iLands.Tests {
 		}
 
 		public static string Chat() {
-			return Host.FindPath("NGUI/Chat Box/Container/Label").GetComponent<UILabel>().text;
+			return Commands.Find("NGUI/Chat Box/Container/Label").GetComponent<UILabel>().text;
 		}
 
 		public static string Alert() {
-			GameObject alert = Host.FindPath("UI Root/Alert Window");
+			GameObject alert = Commands.Find("UI Root/Alert Window");
 			return alert.activeInHierarchy ? alert.GetComponentInChildren<UILabel>().text : null;
 		}
 
@@ -147,7 +148,7 @@ namespace iLands.Tests {
 		public static void Alerted(TestGame game, string text) {
 			Until(game, () => Alert() != null);
 			Assert.Equal(text, Alert());
-			Assert.True(Host.FindPath("UI Root/Main Menu").activeSelf);
+			Assert.True(Commands.Find("UI Root/Main Menu").activeSelf);
 		}
 	}
 }

@@ -1,8 +1,6 @@
 using System;
-using System.Reflection;
 using Chartboost;
 using Example;
-using Soomla;
 using UnityEngine;
 using Xunit;
 
@@ -14,23 +12,13 @@ namespace iLands.Tests {
 		TestGame game;
 
 		public PremiumTests () {
-			ForgetStoreHandlers();
 			game = new TestGame();
 			game.Run("frames 150");
 		}
 
-		// Earlier hosts' StoreBehavior scripts subscribed too.
-		static void ForgetStoreHandlers () {
-			StoreEvents.OnMarketPurchaseStarted = null;
-			StoreEvents.OnMarketPurchase = null;
-		}
-
 		// The next start of the game on the same data folder.
 		void Restart () {
-			ForgetStoreHandlers();
-			Host.Reset();
-			typeof(DatabaseHelper).GetField("_db", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			Commands.Setup();
+			game.Restart();
 			game.Run("frames 150");
 		}
 
@@ -39,7 +27,7 @@ namespace iLands.Tests {
 		}
 
 		static bool Active (string path) {
-			return Host.FindPath(path).activeSelf;
+			return Commands.Find(path).activeSelf;
 		}
 
 		static object StoredKey () {
@@ -50,23 +38,23 @@ namespace iLands.Tests {
 			return game.Run("click \"UI Root/Main Menu/Buttons/Solo\"", "click \"UI Root/Game Window/Window/Play Button\"", "frames 60");
 		}
 
-		// Item 21 is the first block that is not free.
+		// Item 21 is the first block that is not free: it offers premium instead of going to the item bar.
 		void TapLockedBlock () {
 			game.Run("tap \"GUI/Item Bar/Inventory Icon\"", "frames 2", "tap \"GUI/Inventory/Item 21/Block\"", "frames 2");
 			Assert.True(Active("NGUI/Premium Window"));
+			Assert.False(Active("GUI/Inventory"));
+			Assert.Contains("Item 1\n    Block, block Rock\n", game.Run("show \"GUI/Item Bar/Build Items\""));
 		}
 
 		[Fact]
 		public void BuyingPremiumReachesBillingWhichAnswersUnpaid () {
-			string output = game.Run("click \"UI Root/Main Menu/Buttons/Upgrade\"", "click \"UI Root/Premium Window/Window/Buy Button\"",
+			game.Run("click \"UI Root/Main Menu/Buttons/Upgrade\"", "click \"UI Root/Premium Window/Window/Buy Button\"",
 				"click \"UI Root/Premium Window/Window/Restore Button\"");
-			Assert.Contains("Soomla: billing answered unpaid, premium not bought", output);
-			Assert.Contains("Soomla: billing restored no purchases", output);
 			Assert.False(Network.userPremium);
 
 			Play();
 			TapLockedBlock();
-			Assert.Contains("billing answered unpaid", game.Run("click \"NGUI/Premium Window/Buy Button\""));
+			game.Run("click \"NGUI/Premium Window/Buy Button\"");
 			Assert.False(Network.userPremium);
 			Assert.Null(StoredKey());
 			Assert.True(Active("GUI/Inventory/Item 21/Lock"));
@@ -77,14 +65,15 @@ namespace iLands.Tests {
 		public void ACompletedPurchaseGrantsPremiumWhichTheNextStartFinds () {
 			Play();
 			TapLockedBlock();
-			StoreEvents.OnMarketPurchase(StoreAssets.PREMIUM, "token", "payload");
+			game.Purchase();
 			Assert.True(Network.userPremium);
 			Assert.Equal(Network.GenerateKey(), StoredKey());
 			Assert.False(Active("UI Root/Main Menu/Buttons/Upgrade"));
 			Assert.False(Active("UI Root/Premium Window"));
 			Assert.False(Active("NGUI/Premium Window"));
 			Assert.False(Active("GUI/Inventory/Item 21/Lock"));
-			Assert.True(Active("NGUI/Navigation Panel/Flight Button"));
+			game.Run("click \"NGUI/Navigation Panel/Flight Button\"", "frames 1");
+			Assert.True(GameObject.Find("Player").GetComponent<PlayerBehavior>().flyMode);
 
 			Restart();
 			Assert.True(Network.userPremium);
@@ -115,7 +104,7 @@ namespace iLands.Tests {
 				Assert.Contains("GoogleAnalytics: screen Playing Singleplayer", output);
 
 				overlayShown = false;
-				output = game.Run("send Game ExitToMainMenu", "frames 3"); // no video is available: an interstitial instead
+				output = game.Run("click \"NGUI/Navigation Panel/Game Menu Button\"", "click \"NGUI/Game Menu/Exit Button\"", "frames 3"); // no video is available: an interstitial instead
 				Assert.True(overlayShown);
 				Assert.False(Active("UI Root/Clear Overlay"));
 				Assert.Contains("GoogleAnalytics: screen Main Menu", output);

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -6,7 +5,7 @@ namespace iLands.Tests {
 	// World.SetBlockType with regeneration, as building, mining and the network change blocks; each test builds its own island.
 	[Collection("Game")]
 	public class BlockChangeTests {
-		World world = Island.Build(7, WorldType.Normal);
+		World world = Island.Build(7);
 
 		int Sky (int x, int y, int z) {
 			return world.GetBlockLightLevel(x, y, z, BlockLightType.Sky);
@@ -47,26 +46,6 @@ namespace iLands.Tests {
 				for (int y = c.y - 15; y <= c.y + 15; y ++)
 					for (int z = 1; z < world.blocksHigh; z ++)
 						Assert.Equal(0, Emission(x, y, z));
-		}
-
-		[Fact]
-		public void MiningNextToWaterBelowSeaLevelFillsTheBlockAndWhatItOpens () {
-			IntVector3 c = Island.Columns(world).First(g => g.z > 5 && g.z < world.seaLevel - 1);
-			world.SetBlockType(c.x, c.y, c.z - 1, BlockType.Air, false); // a hollow under the sea floor
-			world.pendingChunks.Clear();
-			// BlockControlBehavior.ProcessDestroy
-			world.SetBlockType(c.x, c.y, c.z, BlockType.Air);
-			world.ClearBlockFlag(c.x, c.y, c.z, BlockFlag.IsWaterFilled);
-			world.ClearBlockFlag(c.x, c.y, c.z, BlockFlag.IsWaterSurface);
-			Assert.True(world.AdjacentToWater(c.x, c.y, c.z));
-			List<IntVector3> filled = world.FillWithWater(c.x, c.y, c.z);
-
-			Assert.Equal(new[] { c, new IntVector3(c.x, c.y, c.z - 1) }, filled);
-			Assert.Equal(BlockType.Water, world.GetBlockType(c.x, c.y, c.z - 1));
-			Assert.False(world.HasBlockFlag(c.x, c.y, c.z, BlockFlag.IsWaterSurface));
-			Assert.True(world.HasBlockFlag(c.x, c.y, world.seaLevel, BlockFlag.IsWaterSurface));
-			Assert.True(Sky(c.x, c.y, c.z - 1) > 0 && Sky(c.x, c.y, c.z - 1) < Sky(c.x, c.y, c.z));
-			Assert.Contains(ChunkOf(c.x, c.y), world.pendingChunks);
 		}
 	}
 }

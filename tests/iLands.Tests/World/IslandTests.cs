@@ -3,18 +3,14 @@ using Xunit;
 
 namespace iLands.Tests {
 	public static class Island {
-		// As WorldBehavior.CreateWorld builds it, then each chunk's sky light as CreateChunkInQueue spreads it.
-		public static World Build (int seed, WorldType type) {
-			World world = new World(seed, type);
-			world.terrainGenerator.GenerateTerrain();
-			world.terrainDecorator.DecorateTerrain();
-			world.waterFiller.FillWater();
-			world.lightGenerator.GenerateLight();
-			foreach (Chunk chunk in world.chunks) {
-				world.lightGenerator.PropagateChunkSkyLightSources(chunk, false);
-				chunk.lightInitialized = true;
-			}
-			return world;
+		// A solo world of that seed as the Game scene makes it, played until every chunk is meshed and lit.
+		public static World Build (int seed) {
+			TestGame game = new TestGame();
+			DatabaseHelper.ExecuteNonQuery("UPDATE world SET seed = " + seed);
+			game.OpenSoloList();
+			game.Run("click \"UI Root/Game Window/Window/Play Button\"", "frames 1");
+			Net.Until(game, () => World.gameInstance.pendingChunks.Count == 0);
+			return World.gameInstance;
 		}
 
 		// Every column as (x, y, ground height).
@@ -26,7 +22,7 @@ namespace iLands.Tests {
 	}
 
 	public class IslandFixture {
-		public World world = Island.Build(7, WorldType.Normal);
+		public World world = Island.Build(7);
 	}
 
 	[Collection("Game")]
@@ -101,7 +97,7 @@ namespace iLands.Tests {
 
 		[Fact]
 		public void SameSeedGivesTheSameIslandBlockForBlock () {
-			World again = Island.Build(7, WorldType.Normal);
+			World again = Island.Build(7);
 			for (int x = 0; x < world.chunksWide; x ++)
 				for (int y = 0; y < world.chunksDeep; y ++)
 					Assert.Equal(world.chunks[x, y].blocks, again.chunks[x, y].blocks); // types, light and flags

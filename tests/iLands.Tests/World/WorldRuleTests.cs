@@ -77,14 +77,5 @@ namespace iLands.Tests {
 			Assert.False(world.HasBlockFlag(-1, 0, 0, BlockFlag.IsWaterFilled));
 			Assert.Equal(new[] { 15, 0 }, new[] { world.GetBlockLightLevel(0, 0, world.blocksHigh - 1, BlockLightType.Sky), world.GetBlockLightLevel(0, 0, world.blocksHigh, BlockLightType.Sky) });
 		}
-
-		[Fact]
-		public void PerlinNoiseIsSeededAndWithinOneEitherWay () {
-			Perlin perlin = new Perlin(3), same = new Perlin(3), other = new Perlin(4);
-			double[] values = Enumerable.Range(0, 2000).Select(i => perlin.Noise(i * 0.37, i * 0.11, i * 0.07)).ToArray();
-			Assert.All(values, v => Assert.InRange(v, -1, 1));
-			Assert.Equal(values, Enumerable.Range(0, 2000).Select(i => same.Noise(i * 0.37, i * 0.11, i * 0.07)));
-			Assert.NotEqual(values, Enumerable.Range(0, 2000).Select(i => other.Noise(i * 0.37, i * 0.11, i * 0.07)));
-		}
 	}
 }

@@ -27,7 +27,8 @@ namespace iLands.Tests {
 			TestGame game = new TestGame();
 			// Saved edits change the blocks before light is made: a Light block and an air pocket deep in the stone.
 			DatabaseHelper.ExecuteNonQuery("INSERT INTO world_updates VALUES (1, 64, 64, 5, " + (int) BlockType.Light + "), (1, 65, 64, 5, 0)");
-			game.Run("frames 1", "send Network StartSoloGame", "frames 1", "click \"UI Root/Game Window/Window/Play Button\"", "frames 2");
+			game.OpenSoloList();
+			game.Run("click \"UI Root/Game Window/Window/Play Button\"", "frames 2");
 			Assert.True(Vertices(LandChunk(4, 4)) > 0);
 			Assert.Equal(0, Vertices(LandChunk(0, 0)));
 			Assert.StartsWith("block 65 64 5: Air, flags none, sky light 0, emission light 14", game.Run("block 65 64 5"));
