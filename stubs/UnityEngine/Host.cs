@@ -348,8 +348,8 @@ namespace UnityEngine {
 
 		static void CopyFields(MonoBehaviour from, MonoBehaviour to, Dictionary<Object, Object> map) {
 			for (Type t = from.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsInitOnly || !f.IsPublic || !Serialized(f.FieldType)) continue;
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)) {
+					if (f.IsInitOnly || !Serialized(f.FieldType)) continue;
 					f.SetValue(to, Remap(f.GetValue(from), map));
 				}
 		}
