@@ -105,7 +105,7 @@ public class NetworkGUIBehavior : MonoBehaviour
 		float t = 0f;
 		while(t < 1f)
 		{
-			Vector3 position = logo.position;
+			Vector3 position = logo.localPosition;
 			position.y = Mathf.Lerp(start, end, t);
 			logo.localPosition = position;
 			yield return null;

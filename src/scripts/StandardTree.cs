@@ -14,11 +14,11 @@ public static class StandardTree {
     if (world.GetBlockType(x, y, z + 1) != BlockType.Air || world.GetBlockType(x, y, z + 2) != BlockType.Air || world.GetBlockType(x, y, z + 3) != BlockType.Air || !world.SpaceAroundIsEmpty(x, y, z + 4, 2, 2, height - 3))
       return false;
 
+    int d = 1;
     for (int i = z; i <= z + height; i ++) {
       world.SetBlockType(x, y, i, BlockType.WoodTrunk);
       
       int cHeight = i - z;
-      int d = 1;
       if (height < 7 && cHeight > 2 || height >= 7 && cHeight > 3) {
         CreateBranch(world, x, y + 1, x, y + 2, x + 1, y + 1, x + 1, y + 2, x + 2, y + 1, x + 2, y + 2, i, d);
         CreateBranch(world, x + 1, y, x + 2, y, x + 1, y - 1, x + 2, y - 1, x + 1, y - 2, x + 2, y - 2, i, d);

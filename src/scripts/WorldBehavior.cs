@@ -63,7 +63,7 @@ public class WorldBehavior : MonoBehaviour {
 		if (networkScript == null) {
 			// create test map
 		} else if (networkScript.gameMode == GameMode.Singleplayer) {
-			string sql = "SELECT seed, type FROM world WHERE id = " + networkScript.worldIdentifier;
+			string sql = "SELECT seed, type FROM world WHERE id = '" + networkScript.worldIdentifier.Replace("'", "''") + "'";
 			DataTable worldResult = DatabaseHelper.ExecuteQuery(sql);
 			DataRow world = worldResult.Rows[0];
 			worldSeed = System.Convert.ToInt32(world["seed"]);
@@ -148,7 +148,7 @@ public class WorldBehavior : MonoBehaviour {
 			return;
 	
 		if (networkScript.gameMode == GameMode.Singleplayer) {
-			string sql = "SELECT x, y, z, block_type FROM world_updates WHERE world_id = " + networkScript.worldIdentifier;
+			string sql = "SELECT x, y, z, block_type FROM world_updates WHERE world_id = '" + networkScript.worldIdentifier.Replace("'", "''") + "'";
 			DataTable worldResult = DatabaseHelper.ExecuteQuery(sql);
 			
 			foreach (DataRow worldUpdate in worldResult.Rows) {

@@ -16,7 +16,7 @@ namespace UnityEngine {
 		internal object wait;
 		internal float until;
 		internal int frame;
-		internal bool done;
+		internal bool done, failed; // failed: ended by an exception, and whoever waits on it is never resumed
 	}
 
 	public static class Host {
@@ -249,7 +249,7 @@ namespace UnityEngine {
 				if (!c.routine.MoveNext()) { c.done = true; return; }
 			} catch (Exception e) {
 				Debug.LogException(e);
-				c.done = true;
+				c.done = c.failed = true;
 				return;
 			}
 			c.wait = c.routine.Current;
@@ -262,6 +262,7 @@ namespace UnityEngine {
 				if (c.done || c.frame == frameCount) continue;
 				if (c.owner.destroyed || !c.owner.go.activeInHierarchy) { c.done = true; continue; }
 				object w = c.wait;
+				if (w is Coroutine waited && waited.failed) { c.done = c.failed = true; continue; }
 				bool ready = w is WaitForSeconds ? Time.time >= c.until : w is WWW www ? www.isDone : w is Coroutine inner ? inner.done : true;
 				if (ready) Step(c);
 			}

@@ -81,7 +81,7 @@ namespace UnityEngine {
 		}
 	}
 
-	// A real HTTP GET in the background; Host.webHosts sends a URL's host to an address on this machine.
+	// A real HTTP GET in the background; Host.webHosts sends a URL's host to an address on this machine, in plain HTTP (http or https).
 	public class WWW {
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		readonly Task task;
@@ -92,7 +92,7 @@ namespace UnityEngine {
 			Uri uri;
 			string address;
 			if (Host.webHosts != null && Uri.TryCreate(url, UriKind.Absolute, out uri) && Host.webHosts.TryGetValue(uri.Host, out address))
-				target = uri.Scheme + "://" + address + uri.PathAndQuery;
+				target = "http://" + address + uri.PathAndQuery;
 			task = Task.Run(async () => {
 				try {
 					HttpResponseMessage response = await client.GetAsync(target);

@@ -56,7 +56,7 @@ public class BlockControlBehavior : TouchLogic
     Ray ray = Camera.main.ScreenPointToRay(touch.position);
     
     // Build blocks
-    if (guiScript.activeMode == GUIMode.Build && Physics.Raycast(ray, out hit, 4.0f, LayerMask.NameToLayer("Character")))
+    if (guiScript.activeMode == GUIMode.Build && Physics.Raycast(ray, out hit, 4.0f, ~(1 << LayerMask.NameToLayer("Character"))))
     {
       // Step into the plane just a bit so we don't intersect with another block
       Vector3 position = hit.point - ray.direction.normalized * 0.01f;
@@ -65,7 +65,7 @@ public class BlockControlBehavior : TouchLogic
     }
     
     // Mine blocks
-    if (guiScript.activeMode == GUIMode.Destroy && Physics.Raycast(ray, out hit, 4.0f, LayerMask.NameToLayer("Character")))
+    if (guiScript.activeMode == GUIMode.Destroy && Physics.Raycast(ray, out hit, 4.0f, ~(1 << LayerMask.NameToLayer("Character"))))
     {
       // Step into the plane just a bit so we don't intersect with another block
       Vector3 position = hit.point + ray.direction.normalized * 0.01f;
@@ -88,7 +88,7 @@ public class BlockControlBehavior : TouchLogic
     
     Vector3 blockCenter = new Vector3(position.x + 0.5f, position.z + 0.5f, position.y + 0.5f);
     Vector3 blockExtents = new Vector3(0.5f, 0.5f, 0.5f);
-    Bounds blockBounds = new Bounds(blockCenter, blockExtents);
+    Bounds blockBounds = new Bounds(blockCenter, blockExtents * 2.0f);
     
     // Loop through each character
     foreach (GameObject character in proximityList)
@@ -203,6 +203,9 @@ public class BlockControlBehavior : TouchLogic
       string worldId = networkScript.worldIdentifier;
       int blockTypeValue = (int)newType;
       
+      // Quote the identifier as a SQL literal
+      string worldIdLiteral = "'" + (worldId ?? string.Empty).Replace("'", "''") + "'";
+      
       // Handle each changed block at a time
       for (int i = 0; i < changes.Count; i++)
       {
@@ -213,7 +216,7 @@ public class BlockControlBehavior : TouchLogic
         // Update the database with any changed blocks
         string query =
           "INSERT OR REPLACE INTO world_updates (world_id, x, y, z, block_type)\n" +
-          "\t\t\t\t\tVALUES(" + worldId + "," + x + "," + y + "," + z + "," + blockTypeValue + ")";
+          "\t\t\t\t\tVALUES(" + worldIdLiteral + "," + x + "," + y + "," + z + "," + blockTypeValue + ")";
         
         DatabaseHelper.ExecuteNonQuery(query);
       }

@@ -41,7 +41,7 @@ public class FBSettingsWindowBehavior : MonoBehaviour {
 	
 	public void ConfirmReset() {
 		// Reset user settings
-		new WWW("http://game.example/minelands/app/reset.php?u="+networkScript.userName+"&p="+networkScript.userPassword);
+		new WWW("https://game.example/minelands/app/reset.php?u="+WWW.EscapeURL(networkScript.userName)+"&p="+WWW.EscapeURL(networkScript.userPassword));
 		
 		networkGUIScript.HideResetWindow();
 	}
@@ -54,7 +54,7 @@ public class FBSettingsWindowBehavior : MonoBehaviour {
 			
 			// Save user settings for next time
 			int allowPermission = (permission.value == true) ? 1 : 0;
-			new WWW("http://game.example/minelands/app/settings.php?u="+networkScript.userName+"&p="+networkScript.userPassword+"&permission="+allowPermission);
+			new WWW("https://game.example/minelands/app/settings.php?u="+WWW.EscapeURL(networkScript.userName)+"&p="+WWW.EscapeURL(networkScript.userPassword)+"&permission="+allowPermission);
 		}
 		
 		networkGUIScript.HideFBSettingsWindow();

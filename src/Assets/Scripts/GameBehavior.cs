@@ -31,7 +31,7 @@ public class GameBehavior : MonoBehaviour {
 		
 		// Get the world hour from the server if we're running in multiplayer mode
 		if (networkScript != null && networkScript.gameMode == GameMode.Singleplayer) {
-			string query = "SELECT hour FROM world WHERE id = " + networkScript.worldIdentifier;
+			string query = "SELECT hour FROM world WHERE id = '" + networkScript.worldIdentifier.Replace("'", "''") + "'";
 			float hour = (float) System.Convert.ToDouble(DatabaseHelper.ExecuteScalar(query));
 			timeScript.hourOfDay = hour;
 		}
@@ -140,7 +140,7 @@ public class GameBehavior : MonoBehaviour {
 	void SaveHour() {
 		if (lastHourSavedTime >= saveHourPeriod) {
 			string hour = timeScript.hourOfDay.ToString(System.Globalization.CultureInfo.InvariantCulture);
-			string query = "UPDATE world SET hour = " + hour + " WHERE id = " + networkScript.worldIdentifier;
+			string query = "UPDATE world SET hour = " + hour + " WHERE id = '" + networkScript.worldIdentifier.Replace("'", "''") + "'";
 			DatabaseHelper.ExecuteNonQuery(query);
 			lastHourSavedTime = 0f;
 		} else {

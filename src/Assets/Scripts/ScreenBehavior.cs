@@ -246,7 +246,14 @@ public class ScreenBehavior : MonoBehaviour
     {
       adManagerScript.PlayVideo();
     }
-    networkScript.Disconnect(string.Empty);
+    if (networkScript != null)
+    {
+      networkScript.Disconnect(string.Empty);
+    }
+    else
+    {
+      Application.LoadLevel("Disconnection");
+    }
   }
 
 

@@ -36,7 +36,7 @@ public class TimeBehavior : MonoBehaviour
 
   public void ProcessServerTime(long serverTime)
   {
-    double serverSeconds = serverTime / 1000;
+    double serverSeconds = serverTime / 1000.0;
 
     float cyclesInMinutes = dayCycleInMinutes + nightCycleInMinutes;
     float minecraftRate = 24f * 60f / cyclesInMinutes;

@@ -57,6 +57,17 @@ namespace iLands.Tests {
 			Assert.StartsWith("block 64 65 33: Rock", game.Run("frames 30", "tap 480 320", "frames 2", "block 64 65 33"));
 		}
 
+		// A block that would reach into the player's body, even by a little, is not built.
+		[Fact]
+		public void NoBlockIsBuiltIntoThePlayer() {
+			TestGame game = Play();
+			Transform player = GameObject.Find("Player").transform;
+			player.position = new Vector3(64, 34, 64.7f); // the body reaches 0.2 into y 65
+			Assert.StartsWith("block 64 65 33: Air", game.Run("frames 2", "tap 500 60", "frames 2", "block 64 65 33"));
+			player.position = new Vector3(64, 34, 64.45f);
+			Assert.StartsWith("block 64 65 33: Rock", game.Run("frames 31", "tap 500 60", "frames 2", "block 64 65 33"));
+		}
+
 		[Fact]
 		public void DestroyIconThenTapMinesTheBlock() {
 			TestGame game = Play();
@@ -147,6 +158,19 @@ namespace iLands.Tests {
 			Assert.InRange(GameObject.Find("Game").GetComponent<TimeBehavior>().hourOfDay, hour, hour + 0.05);
 			Assert.Equal(1, Roots("Network"));
 			Assert.Equal(1, Roots("UI Root"));
+		}
+
+		// The Game scene played on its own, as in the editor, has no Network object: Exit still goes to the menus.
+		[Fact]
+		public void ExitFromTheGameSceneOnItsOwnLoadsTheMenus() {
+			TestGame game = new TestGame();
+			UnityEngine.Object.Destroy(GameObject.Find("Network"));
+			Application.LoadLevel("Game");
+			game.Run("frames 5");
+			Assert.NotNull(GameObject.Find("Player"));
+			game.Run("click \"NGUI/Navigation Panel/Game Menu Button\"", "click \"NGUI/Game Menu/Exit Button\"", "frames 2");
+			Assert.Null(GameObject.Find("Player"));
+			Assert.NotNull(GameObject.Find("UI Root"));
 		}
 
 		[Fact]

@@ -43,6 +43,14 @@ namespace iLands.Tests {
 			Net.Alerted(game, "Unable to connect. Try again later.");
 		}
 
+		// Without the password from the web app, the game server refuses the login.
+		[Fact]
+		public void NoWebAppShowsTheLoginErrorAndTheMainMenu() {
+			TestGame game = Net.Login(server, "alice", 0, 1);
+			Net.Choose(game, 0);
+			Net.Alerted(game, "Server is busy or full. Try again later.");
+		}
+
 		[Fact]
 		public void OtherPlayersAppearMoveAndLeaveWithChatLines() {
 			TestGame game;

@@ -109,8 +109,8 @@ namespace iLands.Tests {
 		}
 
 		// Logs in with Facebook from the main menu; with a known user, until the islands are listed.
-		public static TestGame Login(Server server, string user, int serverPort = 0) {
-			TestGame game = new TestGame(serverPort == 0 ? server.Port : serverPort, server.WebPort, user == null ? null : ids.GetValueOrDefault(user, user));
+		public static TestGame Login(Server server, string user, int serverPort = 0, int webPort = 0) {
+			TestGame game = new TestGame(serverPort == 0 ? server.Port : serverPort, webPort == 0 ? server.WebPort : webPort, user == null ? null : ids.GetValueOrDefault(user, user));
 			game.Run("frames 150", "click \"UI Root/Main Menu/Buttons/Facebook\"");
 			if (ids.ContainsKey(user ?? string.Empty))
 				Until(game, () => Items().Length > 0);

@@ -68,6 +68,19 @@ namespace iLands.Tests {
 			Assert.True(coast > world.blocksWide, "sea around the island");
 		}
 
+		// Up the trunk, branches grow shorter: some arms above the lowest ones stop at one block.
+		[Fact]
+		public void TreeBranchesTaperUpTheTrunk () {
+			int arms = 0, shortArms = 0;
+			foreach (IntVector3 c in Island.Columns(world))
+				for (int z = c.z; world.GetBlockType(c.x, c.y, z) == BlockType.WoodTrunk; z ++)
+					if (world.GetBlockType(c.x, c.y + 1, z) == BlockType.WoodBranch) {
+						arms ++;
+						shortArms += world.GetBlockType(c.x, c.y + 2, z) == BlockType.WoodBranch ? 0 : 1;
+					}
+			Assert.True(arms > 0 && shortArms > 0, arms + " arms, " + shortArms + " short");
+		}
+
 		[Fact]
 		public void SeaTopLayerIsTheWaterSurface () {
 			foreach (IntVector3 c in Island.Columns(world)) {

@@ -62,7 +62,7 @@ public class InviteListBehavior : MonoBehaviour
     void InvitableCallback(FBResult result)
     {
         var jsonObject = Json.Deserialize(result.Text) as Dictionary<string, object>;
-        var jsonList = (List<object>) jsonObject["data"];
+        var jsonList = jsonObject != null ? (List<object>) jsonObject["data"] : new List<object>();
 
         if (jsonList.Count == 0)
         {

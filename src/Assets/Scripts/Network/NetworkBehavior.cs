@@ -373,6 +373,8 @@ public class NetworkBehavior : MonoBehaviour
 
     private void OnConnectionLost(BaseEvent evt)
     {
+        joining = false;
+
         var reason = (string) evt.Params["reason"];
 
         if (reason != ClientDisconnectionReason.MANUAL)
@@ -573,10 +575,15 @@ public class NetworkBehavior : MonoBehaviour
 
     public IEnumerator GetCredentials()
     {
-        var resource = new WWW("http://game.example/app/user.php?access_token=" + FB.AccessToken);
+        var resource = new WWW("https://game.example/app/user.php?access_token=" + WWW.EscapeURL(FB.AccessToken));
         yield return resource;
 
         var dict = Json.Deserialize(resource.text) as Dictionary<string, object>;
+
+        if (dict == null)
+        {
+            yield break;
+        }
 
         userPassword = dict["password"].ToString();
         networkGUIScript.permissionSetting = dict["permission"].ToString() == "1";

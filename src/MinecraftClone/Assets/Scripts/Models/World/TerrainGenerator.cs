@@ -31,8 +31,8 @@ public class TerrainGenerator {
 		if (groundHeight < 1) {
 			groundHeight = 1;
 		} 
-		else if (groundHeight > world.blocksHigh) {
-			groundHeight = world.blocksHigh;
+		else if (groundHeight > world.blocksHigh - 1) {
+			groundHeight = world.blocksHigh - 1;
 		}
 		
 		// If world is flat, just make surface at sea level.
