@@ -128,33 +128,33 @@ public class BlockBehavior : TouchLogic3D
     colors.Add(blockColor);
     
     // Find matching UV rectangles based on provided enumeration names
-    int enumIndex = (int)System.Enum.Parse(typeof(BlockTexture), blockType.ToString() + "_" + blockFace.ToString());
-    Rect uvRectangle = World.gameInstance.textureAtlasUvs[enumIndex];
+    int textureIndex = (int)System.Enum.Parse(typeof(BlockTexture), blockType.ToString() + "_" + blockFace.ToString());
+    Rect uvRectangle = World.gameInstance.textureAtlasUvs[textureIndex];
     float borderWidth = uvRectangle.width * 0f;
     float borderHeight = uvRectangle.height * 0f;
     
-    float x = uvRectangle.x + borderWidth;
-    float y = uvRectangle.y + borderHeight;
+    float uvX1 = uvRectangle.x + borderWidth;
+    float uvY1 = uvRectangle.y + borderHeight;
     
-    float x2_ = uvRectangle.x + borderWidth;
-    float y2_ = uvRectangle.y + uvRectangle.height - borderHeight;
+    float uvX2 = uvRectangle.x + borderWidth;
+    float uvY2 = uvRectangle.y + uvRectangle.height - borderHeight;
     
-    float x3_ = uvRectangle.x + uvRectangle.width - borderWidth;
-    float y3_ = uvRectangle.y + uvRectangle.height - borderHeight;
+    float uvX3 = uvRectangle.x + uvRectangle.width - borderWidth;
+    float uvY3 = uvRectangle.y + uvRectangle.height - borderHeight;
     
-    float x4_ = uvRectangle.x + uvRectangle.width - borderWidth;
-    float y4_ = uvRectangle.y + borderHeight;
+    float uvX4 = uvRectangle.x + uvRectangle.width - borderWidth;
+    float uvY4 = uvRectangle.y + borderHeight;
     
     if (blockFace == BlockFace.Side)
     {
       float textureScaleY = Block.GetBlockHeight(blockType);
-      y2_ = y3_ = uvRectangle.y + (uvRectangle.height - 2 * borderHeight) * textureScaleY + borderHeight;
+      uvY2 = uvY3 = uvRectangle.y + (uvRectangle.height - 2 * borderHeight) * textureScaleY + borderHeight;
     }
     
-    uvs.Add(new Vector2(x, y));
-    uvs.Add(new Vector2(x2_, y2_));
-    uvs.Add(new Vector2(x3_, y3_));
-    uvs.Add(new Vector2(x4_, y4_));
+    uvs.Add(new Vector2(uvX1, uvY1));
+    uvs.Add(new Vector2(uvX2, uvY2));
+    uvs.Add(new Vector2(uvX3, uvY3));
+    uvs.Add(new Vector2(uvX4, uvY4));
     
     // Should we add a double face? (faces that show both front and back sides)
     if (Block.IsDoubleSided(blockType) && !backSide)
