@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 public class NetworkPlayerBehavior : MonoBehaviour
@@ -22,7 +21,7 @@ public class NetworkPlayerBehavior : MonoBehaviour
 		}
 		
 		lastReceiveTime += Time.deltaTime;
-		float time = Convert.ToSingle(bufferedTimes[0] - bufferedTimes[1]);
+		float time = bufferedTimes[0] - bufferedTimes[1];
 		transform.position = Vector3.Lerp(bufferedTransforms[1].position, bufferedTransforms[0].position, lastReceiveTime/time);
 		transform.rotation = Quaternion.Slerp(bufferedTransforms[1].rotation, bufferedTransforms[0].rotation, lastReceiveTime/time);
 	}

@@ -159,8 +159,7 @@ public class OceanFloorBehavior : MonoBehaviour
 		colors.Add(tempColor);
 		colors.Add(tempColor);
 
-		int textureOffset = (int) System.Enum.Parse(typeof(BlockTexture), "Stone_Side");
-		Rect uvOffset = world.textureAtlasUvs[textureOffset];
+		Rect uvOffset = world.textureAtlasUvs[(int) BlockTexture.Stone_Side];
 
 		uvs.Add(new Vector2(uvOffset.x, uvOffset.y));
 		uvs.Add(new Vector2(uvOffset.x, uvOffset.y + uvOffset.height));

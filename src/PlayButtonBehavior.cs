@@ -19,7 +19,7 @@ public class PlayButtonBehavior : MonoBehaviour
 	
 	void Update()
 	{
-		button.isEnabled = !(scrollListScript.selectedIdentifier == null);
+		button.isEnabled = scrollListScript.selectedIdentifier != null;
 	}
 	
 	void OnClick()

@@ -46,7 +46,7 @@ public class CreateWindowBehavior : MonoBehaviour {
 	}
 	
 	public void ResetPosition() {
-		transform.localPosition = new Vector3(0f, 00f, 0f);		
+		transform.localPosition = new Vector3(0f, 0f, 0f);		
 	}
 	
 	public void ResetState() {
@@ -55,7 +55,7 @@ public class CreateWindowBehavior : MonoBehaviour {
 	}
 	
 	public void Create() {
-		string worldName = nameInput.value.ToString();
+		string worldName = nameInput.value;
 		WorldType worldType = (WorldType) System.Enum.Parse(typeof(WorldType), typePopupList.value);
 		
 		DatabaseHelper.CreateWorld(worldName, worldType);

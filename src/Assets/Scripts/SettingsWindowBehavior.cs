@@ -91,7 +91,7 @@ public class SettingsWindowBehavior : MonoBehaviour
   public void Save()
   {
     // save world details
-    string worldName = nameInput.value.ToString();
+    string worldName = nameInput.value;
     string worldId = scrollListScript.selectedIdentifier;
     string commandText = "UPDATE world SET title = " + QuoteSql(worldName) + " WHERE id = " + QuoteSql(worldId);
     DatabaseHelper.ExecuteNonQuery(commandText);

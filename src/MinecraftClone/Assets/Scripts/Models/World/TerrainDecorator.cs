@@ -28,12 +28,12 @@ public class TerrainDecorator {
 			// Perlin for tree placement.
 			double perlinSizeFactor = 64d;
 			double perlin1 = world.perlin.Noise(
-				(float)blockX / perlinSizeFactor, 
-				(float)blockY / perlinSizeFactor, 
+				blockX / perlinSizeFactor, 
+				blockY / perlinSizeFactor, 
 				0d);
 			double perlin2 = world.perlin.Noise(
-				(float)blockX * 2 / perlinSizeFactor, 
-				(float)blockY * 2 / perlinSizeFactor, 
+				blockX * 2 / perlinSizeFactor, 
+				blockY * 2 / perlinSizeFactor, 
 				0d);
 			double perlin = 
 				perlin1 * 4 + perlin2 * 2 + islandFactor * 1;

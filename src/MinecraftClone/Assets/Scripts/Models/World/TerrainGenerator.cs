@@ -91,13 +91,13 @@ public class TerrainGenerator {
 					blockY < world.blocksDeep * (1 - stoneRangeFactor)) {
 					double perlinSizeFactor = 64;
 					double perlin1 = world.perlin.Noise(
-						(float)blockX / perlinSizeFactor, 
-						(float)blockY / perlinSizeFactor, 
-						(float)z / perlinSizeFactor * 5);
+						blockX / perlinSizeFactor, 
+						blockY / perlinSizeFactor, 
+						z / perlinSizeFactor * 5);
 					double perlin2 = world.perlin.Noise(
-						(float)blockX * 2 / perlinSizeFactor, 
-						(float)blockY * 2 / perlinSizeFactor, 
-						(float)z * 2 / perlinSizeFactor * 5);
+						blockX * 2 / perlinSizeFactor, 
+						blockY * 2 / perlinSizeFactor, 
+						z * 2 / perlinSizeFactor * 5);
 					double perlin = perlin1 * 1 + perlin2 * 2;
 					
 					if (perlin > 0.5) {
@@ -142,24 +142,24 @@ public class TerrainGenerator {
 		// results together.
 		double perlinSizeFactor = 64d;
 		double perlin1 = world.perlin.Noise(
-			(float)blockX / perlinSizeFactor, 
-			(float)blockY / perlinSizeFactor, 
+			blockX / perlinSizeFactor, 
+			blockY / perlinSizeFactor, 
 			0d);
 		double perlin2 = world.perlin.Noise(
-			(float)blockX * 2 / perlinSizeFactor, 
-			(float)blockY * 2 / perlinSizeFactor, 
+			blockX * 2 / perlinSizeFactor, 
+			blockY * 2 / perlinSizeFactor, 
 			0d);
 		double perlin4 = world.perlin.Noise(
-			(float)blockX * 4 / perlinSizeFactor, 
-			(float)blockY * 4 / perlinSizeFactor, 
+			blockX * 4 / perlinSizeFactor, 
+			blockY * 4 / perlinSizeFactor, 
 			0d);
 		double perlin8 = world.perlin.Noise(
-			(float)blockX * 8 / perlinSizeFactor, 
-			(float)blockY * 8 / perlinSizeFactor, 
+			blockX * 8 / perlinSizeFactor, 
+			blockY * 8 / perlinSizeFactor, 
 			0d);
 		double perlin16 = world.perlin.Noise(
-			(float)blockX * 16 / perlinSizeFactor, 
-			(float)blockY * 16 / perlinSizeFactor, 
+			blockX * 16 / perlinSizeFactor, 
+			blockY * 16 / perlinSizeFactor, 
 			0d);
 		double perlin = 
 			islandFactor * 16 + 
