@@ -151,11 +151,11 @@ public class OceanBehavior : MonoBehaviour
 		
 		int lightLevel = 15;
 		float colorAmount = world.lightAmounts[lightLevel] * planeColor;
-		Color tempColor = new Color(colorAmount, colorAmount, colorAmount);
-		colors.Add(tempColor);
-		colors.Add(tempColor);
-		colors.Add(tempColor);
-		colors.Add(tempColor);
+		Color color = new Color(colorAmount, colorAmount, colorAmount);
+		colors.Add(color);
+		colors.Add(color);
+		colors.Add(color);
+		colors.Add(color);
 			
 		triangles.Add(index);
 		triangles.Add(index + 1);

@@ -153,17 +153,17 @@ public class OceanFloorBehavior : MonoBehaviour
 		triangles.Add(index);
 
 		float colorAmount = world.lightAmounts[0];
-		Color tempColor = new Color(colorAmount, colorAmount, colorAmount, colorAmount);
-		colors.Add(tempColor);
-		colors.Add(tempColor);
-		colors.Add(tempColor);
-		colors.Add(tempColor);
+		Color color = new Color(colorAmount, colorAmount, colorAmount, colorAmount);
+		colors.Add(color);
+		colors.Add(color);
+		colors.Add(color);
+		colors.Add(color);
 
-		Rect uvOffset = world.textureAtlasUvs[(int) BlockTexture.Stone_Side];
+		Rect textureUv = world.textureAtlasUvs[(int) BlockTexture.Stone_Side];
 
-		uvs.Add(new Vector2(uvOffset.x, uvOffset.y));
-		uvs.Add(new Vector2(uvOffset.x, uvOffset.y + uvOffset.height));
-		uvs.Add(new Vector2(uvOffset.x + uvOffset.width, uvOffset.y + uvOffset.height));
-		uvs.Add(new Vector2(uvOffset.x + uvOffset.width, uvOffset.y));
+		uvs.Add(new Vector2(textureUv.x, textureUv.y));
+		uvs.Add(new Vector2(textureUv.x, textureUv.y + textureUv.height));
+		uvs.Add(new Vector2(textureUv.x + textureUv.width, textureUv.y + textureUv.height));
+		uvs.Add(new Vector2(textureUv.x + textureUv.width, textureUv.y));
 	}
 }

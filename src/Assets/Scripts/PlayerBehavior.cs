@@ -177,16 +177,15 @@ public class PlayerBehavior : MonoBehaviour
   void CheckBounds()
   {
     Vector3 position = transform.position;
-    float radiusX = controller.radius;
-    float radiusZ = controller.radius;
+    float radius = controller.radius;
     int blockX = (int)position.x;
-    int blockEdgeXMax = (int)(position.x + radiusX);
-    int blockEdgeXMin = (int)(position.x - radiusX);
-    int blockEdgeYMax = (int)(position.y + radiusZ);
-    int blockEdgeYMin = (int)(position.y - radiusZ);
-    int blockZ = (int)(position.z);
-    int blockEdgeZMax = (int)(position.z + radiusX);
-    int blockEdgeZMin = (int)(position.z - radiusX);
+    int blockEdgeXMax = (int)(position.x + radius);
+    int blockEdgeXMin = (int)(position.x - radius);
+    int blockEdgeYMax = (int)(position.y + radius);
+    int blockEdgeYMin = (int)(position.y - radius);
+    int blockZ = (int)position.z;
+    int blockEdgeZMax = (int)(position.z + radius);
+    int blockEdgeZMin = (int)(position.z - radius);
 
     HashSet<IntVector3> coordinateSet = new HashSet<IntVector3>();
     coordinateSet.Add(new IntVector3(blockEdgeXMax, blockZ, blockEdgeYMax));

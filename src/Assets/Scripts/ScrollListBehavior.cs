@@ -81,20 +81,20 @@ public class ScrollListBehavior : MonoBehaviour
     for (int childIndex = 0; childIndex < transform.childCount; childIndex += 1)
     {
       UIButton buttonScript = transform.GetChild(childIndex).GetComponent<UIButton>();
-      Transform spriteT = buttonScript.transform.Find("Sprite");
+      Transform spriteTransform = buttonScript.transform.Find("Sprite");
 
       if (childIndex == index)
       {
         buttonScript.SetState(UIButtonColor.State.Pressed, true);
         if (networkScript.gameMode == GameMode.Singleplayer || childIndex == 0)
         {
-          spriteT.gameObject.SetActive(true);
+          spriteTransform.gameObject.SetActive(true);
         }
       }
       else
       {
         buttonScript.SetState(UIButtonColor.State.Normal, true);
-        spriteT.gameObject.SetActive(false);
+        spriteTransform.gameObject.SetActive(false);
       }
     }
   }

@@ -9,9 +9,9 @@ public class MeshGenerator {
 	}
 	
 	public void GenerateMesh() {
-		for (int y = 0; y < world.chunksWide; y++) {
-			for (int z = 0; z < world.chunksDeep; z++) {
-				GenerateChunkMesh(world.chunks[y, z]);
+		for (int x = 0; x < world.chunksWide; x++) {
+			for (int y = 0; y < world.chunksDeep; y++) {
+				GenerateChunkMesh(world.chunks[x, y]);
 			}
 		}
 	}
