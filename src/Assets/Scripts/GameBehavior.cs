@@ -29,7 +29,7 @@ public class GameBehavior : MonoBehaviour {
 		networkScript = NetworkHelper.networkScript;
 		motorScript = GameObject.Find("Player").GetComponent<CharacterMotor>();
 		
-		// Get the world hour from the server if we're running in multiplayer mode
+		// Get the world hour from the database if we're running in single player mode
 		if (networkScript != null && networkScript.gameMode == GameMode.Singleplayer) {
 			string query = "SELECT hour FROM world WHERE id = '" + networkScript.worldIdentifier.Replace("'", "''") + "'";
 			float hour = (float) System.Convert.ToDouble(DatabaseHelper.ExecuteScalar(query));
@@ -41,7 +41,7 @@ public class GameBehavior : MonoBehaviour {
 		SetRenderSettings();
 		SetTime();
 		
-		// Save the world hour if we're running in multiplayer mode
+		// Save the world hour if we're running in single player mode
 		if (networkScript != null && networkScript.gameMode == GameMode.Singleplayer) {		
 			SaveHour();
 		}
