@@ -337,9 +337,9 @@ public class NetworkGUIBehavior : MonoBehaviour
 	public void ShowSettingsWindow()
 	{
 		settingsWindow.SetActive(true);
-		SettingsWindowBehavior createScript = settingsWindow.GetComponentInChildren<SettingsWindowBehavior>();
-		createScript.ResetPosition();
-		createScript.UpdateNameInput();
+		SettingsWindowBehavior settingsScript = settingsWindow.GetComponentInChildren<SettingsWindowBehavior>();
+		settingsScript.ResetPosition();
+		settingsScript.UpdateNameInput();
 	}
 
 	public void HideSettingsWindow()
